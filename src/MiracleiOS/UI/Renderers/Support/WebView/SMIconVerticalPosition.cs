@@ -1,0 +1,1 @@
+using System; namespace BraraTor.iOS.UI.Renderers.Support.WebView{using System.Runtime;using System.Collections;public enum SMIconVerticalPosition{Top,Center,Bottom}}
