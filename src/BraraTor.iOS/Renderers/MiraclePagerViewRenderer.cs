@@ -186,12 +186,16 @@ namespace BraraTor.iOS.UI.Renderers
 
         void SetAllowSwipe()
         {
-            
+            foreach (var view in pager.View.Subviews)
+                if (view is UIScrollView)
+                    ((UIScrollView)view).ScrollEnabled = Element.AllowSwipe;
         }
 
         void SetLazyLoadPages()
         {
-            
+            if (!Element.LazyLoadPages)
+                foreach (var page in pages)
+                    page.LoadViewIfNeeded();
         }
 
         void SetSelector()

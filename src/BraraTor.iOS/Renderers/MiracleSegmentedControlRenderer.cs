@@ -9,8 +9,6 @@ using UIKit;
 using Foundation;
 using System.Drawing;
 using CoreGraphics;
-using BraraTor.Structures.Converters;
-using BraraTor.UI.Controls.XForms;
 
 [assembly: ExportRenderer(typeof(MiracleSegmentedControl), typeof(BraraTor.iOS.UI.Renderers.MiracleSegmentedControlRenderer))]
 namespace BraraTor.iOS.UI.Renderers
@@ -65,7 +63,7 @@ namespace BraraTor.iOS.UI.Renderers
                     float.TryParse(i.Display.StringSize(Element.Font.ToUIFont()).Width.ToString(), out fltWidth);
                     calculatedWidth += fltWidth + 10;
                 }
-                size.Request = new Size(calculatedWidth, Element.MinimumHeightRequest > 0 ? Element.MinimumHeightRequest : 40);
+                size.Request = new Xamarin.Forms.Size(calculatedWidth, Element.MinimumHeightRequest > 0 ? Element.MinimumHeightRequest : 40);
             }
             return size;
         }

@@ -46,7 +46,7 @@ namespace BraraTor.iOS.Platform
 		public static UIImage ResizeImageWithAspectRatio(this UIImage sourceImage, float maxWidth, float maxHeight)
 		{
 			CGSize sourceSize = sourceImage.Size;
-			var maxResizeFactor = System.Math.Max((maxWidth / sourceSize.Width), (maxHeight / sourceSize.Height));
+			var maxResizeFactor = System.Math.Min((maxWidth / sourceSize.Width), (maxHeight / sourceSize.Height));
 
 
 			//Validate that maxWidth and maxHeight is greater than original image

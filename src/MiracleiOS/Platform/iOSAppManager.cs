@@ -7,6 +7,7 @@ namespace BraraTor.iOS.BL
 	{
 
 		private static iOSAppManager instance = null;
+		private readonly Dictionary<object, Dictionary<string, object>> preservedStates = new Dictionary<object, Dictionary<string, object>>();
 
 		private iOSAppManager()
 		{
@@ -35,7 +36,7 @@ namespace BraraTor.iOS.BL
 		/// <param name="stateData"></param>
 		public void PreserveState(object appStateTarget, Dictionary<string, object> stateData)
 		{
-		   
+			preservedStates[appStateTarget] = new Dictionary<string, object>(stateData);
 		}
 
 
@@ -48,7 +49,8 @@ namespace BraraTor.iOS.BL
 		/// <param name="stateData"></param>
 		public void RestoreState(object appStateSource, Dictionary<string, object> stateData)
 		{
-		   
+			if (preservedStates.TryGetValue(appStateSource, out var preserved))
+				foreach (var entry in preserved) stateData[entry.Key] = entry.Value;
 		}
 
 	}

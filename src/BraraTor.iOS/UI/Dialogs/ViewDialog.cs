@@ -15,6 +15,8 @@ namespace BraraTor.iOS.UI.Dialogs
         UIView container;
         IVisualElementRenderer renderer;
         UIView nativeView;
+        UIButton btnOk;
+        UIButton btnCancel;
 
         bool dialogResult = false;
         String title = "";
@@ -43,7 +45,7 @@ namespace BraraTor.iOS.UI.Dialogs
             if (childView != null)
             {
                 ContentView view = new CustomContentView(childView, frame);
-                renderer = Platform.CreateRenderer(view);
+                renderer = Xamarin.Forms.Platform.iOS.Platform.CreateRenderer(view);
                 VisualElementPackager packager = new VisualElementPackager(renderer);
                 packager.Load();
 
@@ -52,6 +54,22 @@ namespace BraraTor.iOS.UI.Dialogs
                 container.AddSubview(nativeView);
                 nativeView.MovedToSuperview();
             }
+
+            btnOk = new UIButton();
+            btnOk.Opaque = true;
+            btnOk.BackgroundColor = UIColor.Gray;
+            btnOk.SetTitle(positiveButtonText, UIControlState.Normal);
+            btnOk.Hidden = (positiveButtonText == null);
+            btnOk.TouchDown += btnOk_TouchDown;
+            container.AddSubview(btnOk);
+
+            btnCancel = new UIButton();
+            btnCancel.Opaque = true;
+            btnCancel.BackgroundColor = UIColor.Gray;
+            btnCancel.SetTitle(negativeButtonText, UIControlState.Normal);
+            btnCancel.Hidden = (negativeButtonText == null);
+            btnCancel.TouchDown += btnCancel_TouchDown;
+            container.AddSubview(btnCancel);
 
             View.AddSubview(container);
 
@@ -103,6 +121,10 @@ namespace BraraTor.iOS.UI.Dialogs
             {
                 Title = title;
                 childView = view;
+                btnOk.SetTitle(positiveButtonTitle, UIControlState.Normal);
+                btnOk.Hidden = (positiveButtonTitle == null);
+                btnCancel.SetTitle(negativeButtonTitle, UIControlState.Normal);
+                btnCancel.Hidden = (negativeButtonTitle == null);
 
                 AdjustSize(View.Frame);
             }
@@ -111,6 +133,7 @@ namespace BraraTor.iOS.UI.Dialogs
         void AdjustSize(CGRect frame)
         {
             nfloat padding = 10;
+            nfloat btnHeight = 30;
 
             nfloat containerWidth = frame.Width - 20;
             nfloat childWidth = frame.Width - 20 - padding * 2;
@@ -124,7 +147,16 @@ namespace BraraTor.iOS.UI.Dialogs
             nfloat containerY = screenCenterY - containerHeight / 2;
 
             container.Frame = new CGRect(containerX, containerY, containerWidth, containerHeight);
-            nativeView.Frame = new CGRect(0, 0, containerWidth, containerHeight);
+            nativeView.Frame = new CGRect(0, 0, containerWidth, containerHeight - btnHeight - padding);
+            nfloat btnWidth = (containerWidth - padding * 3) / 2;
+            nfloat btnY = containerHeight - btnHeight - padding / 2;
+            if (!btnCancel.Hidden)
+            {
+                btnOk.Frame = new CGRect(padding, btnY, btnWidth, btnHeight);
+                btnCancel.Frame = new CGRect(padding * 2 + btnWidth, btnY, btnWidth, btnHeight);
+            }
+            else
+                btnOk.Frame = new CGRect(containerWidth / 2 - btnWidth / 2, btnY, btnWidth, btnHeight);
             renderer.SetElementSize(new Size(nativeView.Frame.Width, nativeView.Frame.Height));
             renderer.Element.Layout(nativeView.Frame.ToRectangle());
             container.LayoutSubviews();

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using XLabs.Forms.Controls;
-using XLabs.Platform.Services.IO;
 using BraraTor.iOS.UI.Support;
 using UIKit;
 using Xamarin.Forms.Platform.iOS;

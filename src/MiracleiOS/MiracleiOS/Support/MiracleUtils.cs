@@ -50,8 +50,9 @@ namespace BraraTor.iOS.UI.Support
             float oldWidth = (float)image.Size.Width;
 
             float dyFactor = 0;
-            int alignmentFactor = _align == Alignment.Left ? 0 : ((_align == Alignment.Center) ? 1 : 2);
+            int alignmentFactor = _align == Alignment.Left ? 0 : ((_align == Alignment.Center) ? 2 : 1);
             bool newWidthSet = false;
+            System.Drawing.SizeF newSize = new System.Drawing.SizeF(newWidth, newHeight);
 
             if ((newHeight / newWidth) > (oldHeight / oldWidth))
             {
@@ -67,7 +68,6 @@ namespace BraraTor.iOS.UI.Support
                 newHeight = newHeightTemp;
             }
 
-            System.Drawing.SizeF newSize = new System.Drawing.SizeF(newWidth, newHeight);
             UIGraphics.BeginImageContext(newSize);
             using (var context = UIGraphics.GetCurrentContext())
             {
@@ -97,8 +97,9 @@ namespace BraraTor.iOS.UI.Support
             float oldWidth = (float)image.Size.Width;
 
             float dyFactor = 0;
-            int alignmentFactor = _align == Alignment.Left ? 0 : ((_align == Alignment.Center) ? 1 : 2);
+            int alignmentFactor = _align == Alignment.Left ? 0 : ((_align == Alignment.Center) ? 2 : 1);
             bool newWidthSet = false;
+            System.Drawing.SizeF newSize = new System.Drawing.SizeF(newWidth, newHeight);
 
             if ((newHeight / newWidth) < (oldHeight / oldWidth))
             {
@@ -114,7 +115,6 @@ namespace BraraTor.iOS.UI.Support
                 newHeight = newHeightTemp;
             }
 
-            System.Drawing.SizeF newSize = new System.Drawing.SizeF(newWidth, newHeight);
             UIGraphics.BeginImageContext(newSize);
             using (var context = UIGraphics.GetCurrentContext())
             {

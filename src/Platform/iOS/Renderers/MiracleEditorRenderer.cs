@@ -65,7 +65,7 @@ namespace BraraTor.iOS.UI.Renderers
 				SetTextColor (editor);
 			else if (e.PropertyName == VisualElement.BackgroundColorProperty.PropertyName)
 				SetBackgroundColor (editor);
-			else if (e.PropertyName == MiracleEditor.PlaceholderProperty.PropertyName)
+			else if (e.PropertyName == MiracleEditor.PlaceholderProperty.PropertyName || e.PropertyName == Editor.TextProperty.PropertyName)
 				SetPlaceholder (editor);
 
 			
@@ -156,12 +156,25 @@ namespace BraraTor.iOS.UI.Renderers
 			}
 		}
 
+		UILabel placeholderLabel;
+
 		private void SetPlaceholder (MiracleEditor view)
 		{
+			if (placeholderLabel == null) {
+				placeholderLabel = new UILabel (new CoreGraphics.CGRect (5, 8, 0, 0));
+				Control.AddSubview (placeholderLabel);
+				Control.Changed += (sender, args) => placeholderLabel.Hidden = !string.IsNullOrEmpty (Control.Text);
+			}
+			placeholderLabel.Font = Control.Font;
+			placeholderLabel.Text = view.Placeholder;
+			placeholderLabel.SizeToFit ();
+			placeholderLabel.Hidden = !string.IsNullOrEmpty (Control.Text);
 		}
 
 		private void SetPlaceholderTextColor (MiracleEditor view)
 		{
+			if (placeholderLabel != null && view.PlaceholderTextColor != Color.Default)
+				placeholderLabel.TextColor = view.PlaceholderTextColor.ToUIColor ();
 		}
 
 		private void SetOpacity ()

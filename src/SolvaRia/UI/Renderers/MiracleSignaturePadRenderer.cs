@@ -7,7 +7,6 @@ using Foundation;
 using BraraTor.iOS.Data;
 using BraraTor.iOS.UI.Renderers;
 using BraraTor.iOS.UI.Renderers.Support.Utils;
-using BraraTor.UI.Common.Interfaces;
 using BraraTor.UI.Controls;
 using BraraTor.UI.Controls.Custom.SignaturePad;
 using SignaturePad2;

@@ -63,16 +63,13 @@ namespace BraraTor.iOS.UI.Renderers.Effects
                     attrtext.AddAttribute(UIStringAttributeKey.UnderlineStyle,
                       NSNumber.FromInt32((int)NSUnderlineStyle.Single), all);
 
-                    if (Control is UITextField)
-                    {
-                        UITextField text = (UITextField)Control;
-                        text.AttributedText = attrtext;
-                    }
+                    SetAttributedText(attrtext);
 
                     return;
                 }
 
                 attrtext.RemoveAttribute(UIStringAttributeKey.UnderlineStyle, all);
+                SetAttributedText(attrtext);
 
             }
             catch (Exception ex)
@@ -81,6 +78,16 @@ namespace BraraTor.iOS.UI.Renderers.Effects
             }
 
 
+        }
+
+        private void SetAttributedText(NSAttributedString attrtext)
+        {
+            if (Control is UILabel)
+                ((UILabel)Control).AttributedText = attrtext;
+            else if (Control is UITextField)
+                ((UITextField)Control).AttributedText = attrtext;
+            else if (Control is UIButton)
+                ((UIButton)Control).SetAttributedTitle(attrtext, UIControlState.Normal);
         }
     }
 }

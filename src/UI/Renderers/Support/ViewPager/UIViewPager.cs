@@ -186,7 +186,7 @@ namespace BraraTor.iOS.UI.Renderers.Support.ViewPager
             this.childView = childView;
             Index = index;
             Title = title;            
-            renderer = Platform.CreateRenderer((VisualElement)childView);
+            renderer = Xamarin.Forms.Platform.iOS.Platform.CreateRenderer((VisualElement)childView);
             nativeView = renderer.NativeView;            
         }
 

@@ -120,9 +120,9 @@ namespace BraraTor.iOS.UI.Renderers.Support.WebView
             {
                 if (challenge.PreviousFailureCount <= 1)
                 {
-                    Data.DO.WebViewCredentialsDO webViewCred;
+                    BraraTor.Data.DO.WebViewCredentialsDO webViewCred;
                     if (element.UserName != null || element.Password != null)
-                        webViewCred = new Data.DO.WebViewCredentialsDO() { UserName = element.UserName, Password = element.Password };
+                        webViewCred = new BraraTor.Data.DO.WebViewCredentialsDO() { UserName = element.UserName, Password = element.Password };
                     else
                         webViewCred = appController.GetHTTPAuthCredentials(url);
 

@@ -83,15 +83,15 @@ using System.CodeDom.Compiler;
 						switch (this.TextAlignment) {
 						// Run additional calculations within each textAlignment
 						case UITextAlignment.Left:
-							iconView.Frame.Offset (0, yOffset);
+							{ var frame = iconView.Frame; frame.Offset (0, yOffset); iconView.Frame = frame; }
 							size = new CGRect (iconView.Frame.Width + iconPadding, 0, Frame.Width - (iconView.Frame.Width + iconPadding), height);
 							break;
 						case UITextAlignment.Right:
-							iconView.Frame.Offset (Frame.Width - boundingSize.Width - iconView.Frame.Width - iconPadding, yOffset);
+							{ var frame = iconView.Frame; frame.Offset (Frame.Width - boundingSize.Width - iconView.Frame.Width - iconPadding, yOffset); iconView.Frame = frame; }
 							size = new CGRect (Frame.Width - boundingSize.Width - iconPadding, 0, boundingSize.Width + iconPadding, height);
 							break;
 						default:
-							iconView.Frame.Offset ((Frame.Width - boundingSize.Width) / 2 - iconPadding - iconView.Frame.Width, yOffset);
+							{ var frame = iconView.Frame; frame.Offset ((Frame.Width - boundingSize.Width) / 2 - iconPadding - iconView.Frame.Width, yOffset); iconView.Frame = frame; }
 							size = new CGRect ((Frame.Width - boundingSize.Width) / 2, 0, boundingSize.Width + iconPadding, height);
 							break;
 						}
@@ -99,15 +99,15 @@ using System.CodeDom.Compiler;
 					case SMIconHorizontalPosition.Right:
 						switch (this.TextAlignment) {
 						case UITextAlignment.Left:
-							iconView.Frame.Offset (boundingSize.Width + iconPadding, yOffset);
+							{ var frame = iconView.Frame; frame.Offset (boundingSize.Width + iconPadding, yOffset); iconView.Frame = frame; }
 							size = new CGRect (0, 0, boundingSize.Width, height);
 							break;
 						case UITextAlignment.Right:
-							iconView.Frame.Offset (Frame.Width - iconView.Frame.Width, yOffset);
+							{ var frame = iconView.Frame; frame.Offset (Frame.Width - iconView.Frame.Width, yOffset); iconView.Frame = frame; }
 							size = new CGRect (Frame.Width - boundingSize.Width - iconView.Frame.Width - iconPadding, 0, boundingSize.Width, height);
 							break;
 						default:
-							iconView.Frame.Offset (Frame.Width / 2 + boundingSize.Width / 2 + iconPadding, yOffset);
+							{ var frame = iconView.Frame; frame.Offset (Frame.Width / 2 + boundingSize.Width / 2 + iconPadding, yOffset); iconView.Frame = frame; }
 							size = new CGRect ((Frame.Width - boundingSize.Width) / 2, 0, boundingSize.Width, height);
 							break;
 						}
