@@ -35,11 +35,6 @@ namespace Xamarin.Forms.Platform.iOS
             if (font.FontAttributes.HasFlag(FontAttributes.Italic)) return UIFont.ItalicSystemFontOfSize(size);
             return UIFont.SystemFontOfSize(size);
         }
-
-        internal static Font FontOf(string family, double size, FontAttributes attributes)
-        {
-            return Font.OfSize(family, size).WithAttributes(attributes);
-        }
     }
 
     public static partial class RectangleExtensions

@@ -86,7 +86,11 @@ namespace Xamarin.Forms.Platform.iOS
             Control.TextColor = Element.TextColor == Color.Default ? UIColor.Black : Element.TextColor.ToUIColor();
         }
 
-        void UpdateAlignment() { Control.TextAlignment = Element.HorizontalTextAlignment.ToUITextAlignment(); }
+        void UpdateAlignment()
+        {
+            TextAlignment alignment = Element.HorizontalTextAlignment;
+            Control.TextAlignment = alignment == TextAlignment.Center ? UITextAlignment.Center : alignment == TextAlignment.End ? UITextAlignment.Right : UITextAlignment.Left;
+        }
 
         public override SizeRequest GetDesiredSize(double widthConstraint, double heightConstraint)
         {
@@ -184,7 +188,7 @@ namespace Xamarin.Forms.Platform.iOS
             if (Control.Text != Element.Text) Control.Text = Element.Text;
         }
 
-        void UpdateFont() { Control.Font = FontExtensions.FontOf(Element.FontFamily, Element.FontSize, Element.FontAttributes).ToUIFont(); }
+        void UpdateFont() { Control.Font = Font.OfSize(Element.FontFamily, Element.FontSize).WithAttributes(Element.FontAttributes).ToUIFont(); }
 
         void UpdateTextColor() { Control.TextColor = Element.TextColor == Color.Default ? UIColor.Black : Element.TextColor.ToUIColor(); }
     }
@@ -202,34 +206,22 @@ namespace Xamarin.Forms.Platform.iOS
                 Control.EditingDidBegin += (sender, args) => Element?.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
                 Control.EditingDidEnd += (sender, args) => Element?.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
             }
-            UpdateText();
-            UpdateFont();
-            UpdateColors();
-            Control.Placeholder = Element.Placeholder;
-            Control.SecureTextEntry = Element.IsPassword;
-            Control.TextAlignment = Element.HorizontalTextAlignment.ToUITextAlignment();
+            Update();
         }
 
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             base.OnElementPropertyChanged(sender, e);
-            if (e.PropertyName == Entry.TextProperty.PropertyName) UpdateText();
-            else if (e.PropertyName == Entry.TextColorProperty.PropertyName) UpdateColors();
-            else if (e.PropertyName == Entry.PlaceholderProperty.PropertyName) Control.Placeholder = Element.Placeholder;
-            else if (e.PropertyName == Entry.IsPasswordProperty.PropertyName) Control.SecureTextEntry = Element.IsPassword;
-            else if (e.PropertyName == Entry.HorizontalTextAlignmentProperty.PropertyName) Control.TextAlignment = Element.HorizontalTextAlignment.ToUITextAlignment();
-            else if (e.PropertyName == Entry.FontSizeProperty.PropertyName || e.PropertyName == Entry.FontFamilyProperty.PropertyName
-                || e.PropertyName == Entry.FontAttributesProperty.PropertyName) UpdateFont();
+            if (e.PropertyName == Entry.TextProperty.PropertyName || e.PropertyName == Entry.TextColorProperty.PropertyName
+                || e.PropertyName == Entry.PlaceholderProperty.PropertyName) Update();
         }
 
-        void UpdateText()
+        void Update()
         {
             if (Control.Text != Element.Text) Control.Text = Element.Text;
+            Control.TextColor = Element.TextColor == Color.Default ? UIColor.Black : Element.TextColor.ToUIColor();
+            Control.Placeholder = Element.Placeholder;
         }
-
-        void UpdateFont() { Control.Font = FontExtensions.FontOf(Element.FontFamily, Element.FontSize, Element.FontAttributes).ToUIFont(); }
-
-        void UpdateColors() { Control.TextColor = Element.TextColor == Color.Default ? UIColor.Black : Element.TextColor.ToUIColor(); }
     }
 
     // A text field whose input view is a UIDatePicker; the field shows the value in Format.
@@ -325,14 +317,6 @@ namespace Xamarin.Forms.Platform.iOS
         {
             base.OnElementPropertyChanged(sender, e);
             if (e.PropertyName == Switch.IsToggledProperty.PropertyName) Control.SetState(Element.IsToggled, true);
-        }
-    }
-
-    static partial class AlignmentExtensions
-    {
-        internal static UITextAlignment ToUITextAlignment(this TextAlignment alignment)
-        {
-            return alignment == TextAlignment.Center ? UITextAlignment.Center : alignment == TextAlignment.End ? UITextAlignment.Right : UITextAlignment.Left;
         }
     }
 }

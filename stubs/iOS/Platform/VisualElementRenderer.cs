@@ -160,7 +160,7 @@ namespace Xamarin.Forms.Platform.iOS
             }
             OnElementChanged(new ElementChangedEventArgs<TElement>(oldElement, element));
             if (element == null) return;
-            UpdateFrame();
+            Track();
             element.EffectControlProvider = this;
         }
 
@@ -169,15 +169,11 @@ namespace Xamarin.Forms.Platform.iOS
             ElementChanged?.Invoke(this, new VisualElementChangedEventArgs(e.OldElement, e.NewElement));
         }
 
+        static readonly string[] tracked = { "X", "Y", "Width", "Height", "IsVisible", "Opacity" };
+
         void HandlePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == VisualElement.XProperty.PropertyName || e.PropertyName == VisualElement.YProperty.PropertyName
-                || e.PropertyName == VisualElement.WidthProperty.PropertyName || e.PropertyName == VisualElement.HeightProperty.PropertyName)
-                UpdateFrame();
-            else if (e.PropertyName == VisualElement.IsVisibleProperty.PropertyName)
-                Hidden = !Element.IsVisible;
-            else if (e.PropertyName == VisualElement.OpacityProperty.PropertyName)
-                Alpha = (nfloat)Element.Opacity;
+            if (Array.IndexOf(tracked, e.PropertyName) >= 0) Track();
             OnElementPropertyChanged(sender, e);
         }
 
@@ -186,14 +182,22 @@ namespace Xamarin.Forms.Platform.iOS
             if (e.PropertyName == VisualElement.BackgroundColorProperty.PropertyName) SetBackgroundColor(Element.BackgroundColor);
         }
 
-        // The tracker's part: the native view sits where the Forms layout put the element.
-        void UpdateFrame()
+        // The tracker's part: the native view sits, shows and fades where and as the Forms element says.
+        void Track()
         {
-            if (Element == null || Element.Width < 0 || Element.Height < 0) return;
+            Hidden = !Element.IsVisible;
+            Alpha = (nfloat)Element.Opacity;
             var frame = new CGRect(Element.X, Element.Y, Element.Width, Element.Height);
-            if (Frame == frame) return;
+            if (Element.Width < 0 || Element.Height < 0 || Frame == frame) return;
             Frame = frame;
             LayoutSubviews();
+        }
+
+        // A Forms view hosted straight in native views (no Forms parent) is laid out at its native frame.
+        public override void LayoutSubviews()
+        {
+            base.LayoutSubviews();
+            if (Element != null && !(Element.Parent is VisualElement)) Element.Layout(Frame.ToRectangle());
         }
 
         protected virtual void SetBackgroundColor(Color color)
