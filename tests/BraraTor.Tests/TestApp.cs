@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Diagnostics;
 using System.IO;
 using BraraTor.iOS;
@@ -50,6 +52,28 @@ namespace BraraTor.Tests
             view.Layout(new Rectangle(0, 0, width, height));
             MainQueue.Drain();
             return (T)Xamarin.Forms.Platform.iOS.Platform.GetRenderer(view);
+        }
+
+        /// <summary>Every view of type T under the view (itself included), depth first.</summary>
+        public static IEnumerable<T> Find<T>(UIView view) where T : UIView
+        {
+            if (view is T found) yield return found;
+            foreach (var sub in view.Subviews)
+                foreach (var inner in Find<T>(sub))
+                    yield return inner;
+        }
+
+        public static IEnumerable<T> OnScreen<T>() where T : UIView => Find<T>(UIApplication.SharedApplication.KeyWindow);
+
+        /// <summary>The visible button with this title on the screen.</summary>
+        public static UIButton Button(string title) => OnScreen<UIButton>().Single(b => !b.Hidden && b.Title(UIControlState.Normal) == title);
+
+        /// <summary>A finger's tap on the control.</summary>
+        public static void Tap(UIControl control)
+        {
+            control.SendActionForControlEvents(UIControlEvent.TouchDown);
+            control.SendActionForControlEvents(UIControlEvent.TouchUpInside);
+            MainQueue.Drain();
         }
 
         public static UIViewController Root => UIApplication.SharedApplication.KeyWindow.RootViewController;
