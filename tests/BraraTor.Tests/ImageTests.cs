@@ -5,11 +5,14 @@ using BraraTor.iOS.UI.Support;
 using BraraTor.UI;
 using BraraTor.UI.Enums;
 using BraraTor.UI.Utils;
+using BraraTor.Platform;
+using Photos;
 using SkiaSharp;
 using UIKit;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.iOS;
 using XLabs.Ioc;
+using Foundation;
 using Xunit;
 
 namespace BraraTor.Tests
@@ -168,6 +171,50 @@ namespace BraraTor.Tests
             Assert.IsType<FileImageSourceHandler>(MiracleUtils.GetHandler(file));
             Assert.IsType<ImageLoaderSourceHandler>(MiracleUtils.GetHandler(uri));
             Assert.IsType<StreamImagesourceHandler>(MiracleUtils.GetHandler(new StreamImageSource()));
+        }
+    
+        static PHPhotoLibrary EmptyLibrary(bool grants)
+        {
+            var library = PHPhotoLibrary.SharedPhotoLibrary;
+            library.Albums.Clear();
+            library.Assets.Clear();
+            PHPhotoLibrary.AuthorizationStatus = PHAuthorizationStatus.NotDetermined;
+            PHPhotoLibrary.UserGrantsAccess = grants;
+            return library;
+        }
+
+        [Fact]
+        public void GallerySavesIntoTheAppAlbumAskingFirstAndCreatingItOnce()
+        {
+            TestApp.Start();
+            var library = EmptyLibrary(true);
+            var gallery = Resolver.Resolve<ISaveGallery>();
+            var path = TestApp.WritePng(System.IO.Path.Combine(TestApp.Documents, "g.png"), 40, 30);
+
+            Assert.True(gallery.SaveImage(path).Result);
+            TestApp.DrainUntil(() => library.Assets.Count == 1);
+            Assert.Equal(PHAuthorizationStatus.Authorized, PHPhotoLibrary.AuthorizationStatus);
+            gallery.SaveImage(path).Wait();
+            TestApp.DrainUntil(() => library.Assets.Count == 2);
+
+            var album = Assert.Single(library.Albums);
+            Assert.Equal("BraraTor", album.LocalizedTitle);
+            Assert.Equal(2, (int)PHAsset.FetchAssets(album, null).Count);
+            Assert.Equal(40, (int)library.Assets[0].PixelWidth);
+        }
+
+        [Fact]
+        public void GallerySavesNothingWhenAccessIsDenied()
+        {
+            TestApp.Start();
+            var library = EmptyLibrary(false);
+            var path = TestApp.WritePng(System.IO.Path.Combine(TestApp.Documents, "g.png"), 40, 30);
+
+            Resolver.Resolve<ISaveGallery>().SaveImage(path).Wait();
+            TestApp.DrainUntil(() => PHPhotoLibrary.AuthorizationStatus == PHAuthorizationStatus.Denied);
+            MainQueue.Drain();
+            Assert.Empty(library.Albums);
+            Assert.Empty(library.Assets);
         }
     }
 }
