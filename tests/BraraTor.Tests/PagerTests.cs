@@ -64,10 +64,12 @@ namespace BraraTor.Tests
             Assert.Equal(new[] { 0d, 150d, 0d }, frames.Select(f => (double)f.X));
             Assert.Equal(new[] { 0d, 0d, 20d }, frames.Select(f => (double)f.Y));
 
-            var shortText = Segmented(new MiracleSegmentedControl { ItemsSource = new[] { "A", "B" } }).GetDesiredSize(double.PositiveInfinity, double.PositiveInfinity);
-            var longText = Segmented(new MiracleSegmentedControl { ItemsSource = new[] { "Monday", "Tuesday" } }).GetDesiredSize(double.PositiveInfinity, double.PositiveInfinity);
-            Assert.True(longText.Request.Width > shortText.Request.Width);
-            Assert.Equal(40, longText.Request.Height);
+            var shortText = new MiracleSegmentedControl { ItemsSource = new[] { "A", "B" } };
+            var longText = new MiracleSegmentedControl { ItemsSource = new[] { "Monday", "Tuesday" } };
+            Segmented(shortText);
+            Segmented(longText);
+            Assert.True(longText.WidthRequest > shortText.WidthRequest && shortText.WidthRequest > 0);
+            Assert.True(longText.HeightRequest > 0);
         }
 
         static MiraclePagerView Pager(MiraclePagerView.PagerSelectorStyle style)

@@ -21,12 +21,11 @@ namespace Foundation
     public partial class NSUrlResponse : NSObject
     {
         public NSUrl Url { get; protected set; }
-        public string MimeType { get; protected set; }
     }
 
     public partial class NSHttpUrlResponse : NSUrlResponse
     {
-        internal NSHttpUrlResponse(NSUrl url, nint statusCode, string mimeType) { Url = url; StatusCode = statusCode; MimeType = mimeType; }
+        internal NSHttpUrlResponse(NSUrl url, nint statusCode) { Url = url; StatusCode = statusCode; }
         public nint StatusCode { get; }
     }
 
@@ -160,7 +159,7 @@ namespace Foundation
                     var body = await response.Content.ReadAsByteArrayAsync(ct);
                     var result = new UrlLoadResult
                     {
-                        Response = new NSHttpUrlResponse(new NSUrl(response.RequestMessage.RequestUri.AbsoluteUri), (int)response.StatusCode, response.Content.Headers.ContentType?.MediaType),
+                        Response = new NSHttpUrlResponse(new NSUrl(response.RequestMessage.RequestUri.AbsoluteUri), (int)response.StatusCode),
                         Body = body,
                         Text = await response.Content.ReadAsStringAsync(ct),
                     };
