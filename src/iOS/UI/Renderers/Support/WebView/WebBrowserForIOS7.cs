@@ -35,6 +35,7 @@ namespace BraraTor.iOS.UI.Renderers.Support.WebView
 		public override void Navigate (string url)
 		{
 			if (webView != null) {
+				new NSUrlConnection (new NSUrlRequest (new NSUrl (url)), new RxTermNsurlConnectionDelegate (element) { _webview = webView }, true);
 				webView.LoadRequest (new NSUrlRequest (new NSUrl (url)));
 			}
 		}
