@@ -131,7 +131,7 @@ namespace BraraTor.iOS.UI.Renderers
 
                             // Check if it is a marked PNG image.
                             bool isPNG = imageFilePath.Contains(".png");
-                            string path = fileSystem.GetFilePath(Element.Value.FilePath, true);
+                            string path = fileSystem.GetFilePath(Element.Value.FilePath, true, true);
                             if (!String.IsNullOrEmpty(path))
                             {
                                 using (var baseImage = UIImage.FromFile(path))

@@ -272,7 +272,7 @@ namespace BraraTor.iOS.UI.Renderers
                 {
                     signatureDialog.removeAnimate();
                     this.signaturePad.Clear();
-                }), false, null);
+                }), false, this.signaturePad.StrokeColor);
 
                 //findPageView
                 if (pageView == null)
