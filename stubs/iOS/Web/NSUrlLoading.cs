@@ -1,6 +1,7 @@
 // Stand-in for Foundation's URL loading types (Xamarin.iOS): requests, responses, credentials, challenges; loads run over HttpClient.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -209,6 +210,29 @@ namespace Foundation
             {
                 return new UrlLoadResult { Error = Error(-1004, "Could not connect to the server. " + e.Message) };
             }
+        }
+    }
+
+    // The back/forward list of a browser: a new page drops the pages ahead of the current one.
+    sealed class BrowsingHistory
+    {
+        readonly List<NSUrlRequest> pages = new List<NSUrlRequest>();
+        int index = -1;
+
+        public bool CanGoBack => index > 0;
+        public bool CanGoForward => index < pages.Count - 1;
+        public NSUrlRequest Current => index >= 0 ? pages[index] : null;
+        public NSUrlRequest At(int step) => pages[index + step];
+
+        // A page was loaded: step 0 for a new page, -1 or 1 for a move back or forward.
+        public void Loaded(NSUrlRequest request, int step)
+        {
+            if (step == 0)
+            {
+                pages.RemoveRange(index + 1, pages.Count - index - 1);
+                pages.Add(request);
+            }
+            index += step == 0 ? 1 : step;
         }
     }
 }

@@ -27,8 +27,7 @@ namespace UIKit
     // No authentication delegate: a 401 is answered with the session credential an NSUrlConnection to the same host left.
     public partial class UIWebView : UIView
     {
-        readonly List<NSUrlRequest> history = new List<NSUrlRequest>();
-        int index = -1;
+        readonly BrowsingHistory history = new BrowsingHistory();
         CancellationTokenSource cts;
 
         public UIWebView(CGRect frame) : base(frame) { }
@@ -38,8 +37,8 @@ namespace UIKit
         public bool IsLoading { get; private set; }
         public bool ScalesPageToFit { get; set; }
         public UIScrollView ScrollView { get; } = new UIScrollView();
-        public bool CanGoBack => index > 0;
-        public bool CanGoForward => index < history.Count - 1;
+        public bool CanGoBack => history.CanGoBack;
+        public bool CanGoForward => history.CanGoForward;
 
         // Stand-in: the text of the last page loaded (no rendering).
         public string LoadedText { get; private set; }
@@ -51,13 +50,13 @@ namespace UIKit
         public void GoBack()
         {
             if (CanGoBack)
-                Load(history[index - 1], -1, UIWebViewNavigationType.BackForward);
+                Load(history.At(-1), -1, UIWebViewNavigationType.BackForward);
         }
 
         public void GoForward()
         {
             if (CanGoForward)
-                Load(history[index + 1], 1, UIWebViewNavigationType.BackForward);
+                Load(history.At(1), 1, UIWebViewNavigationType.BackForward);
         }
 
         public void StopLoading()
@@ -108,14 +107,7 @@ namespace UIKit
                 return;
             }
             LoadedText = r.Text;
-            if (step == 0)
-            {
-                history.RemoveRange(index + 1, history.Count - index - 1);
-                history.Add(request);
-                index++;
-            }
-            else
-                index += step;
+            history.Loaded(request, step);
             Delegate?.LoadingFinished(this);
         }
     }

@@ -66,8 +66,7 @@ namespace WebKit
 
     public partial class WKWebView : UIView
     {
-        readonly List<NSUrlRequest> history = new List<NSUrlRequest>();
-        int index = -1;
+        readonly BrowsingHistory history = new BrowsingHistory();
         CancellationTokenSource cts;
 
         public WKWebView(CGRect frame, WKWebViewConfiguration configuration) : base(frame) { Configuration = configuration; }
@@ -78,8 +77,8 @@ namespace WebKit
         public NSUrl Url { get; private set; }
         public bool IsLoading { get; private set; }
         public double EstimatedProgress { get; private set; }
-        public bool CanGoBack => index > 0;
-        public bool CanGoForward => index < history.Count - 1;
+        public bool CanGoBack => history.CanGoBack;
+        public bool CanGoForward => history.CanGoForward;
 
         // Stand-in: the text of the last page loaded (no rendering).
         public string LoadedText { get; private set; }
@@ -88,9 +87,9 @@ namespace WebKit
 
         public WKNavigation LoadRequest(NSUrlRequest request) => Load(request, 0);
 
-        public WKNavigation GoBack() => CanGoBack ? Load(history[index - 1], -1) : null;
+        public WKNavigation GoBack() => CanGoBack ? Load(history.At(-1), -1) : null;
 
-        public WKNavigation GoForward() => CanGoForward ? Load(history[index + 1], 1) : null;
+        public WKNavigation GoForward() => CanGoForward ? Load(history.At(1), 1) : null;
 
         // No JavaScript engine: scripts run nowhere.
         public Task<NSObject> EvaluateJavaScriptAsync(string javascript) => Task.FromResult<NSObject>(null);
@@ -133,21 +132,14 @@ namespace WebKit
             }
             Url = r.Response.Url;
             LoadedText = r.Text;
-            if (step == 0)
-            {
-                history.RemoveRange(index + 1, history.Count - index - 1);
-                history.Add(request);
-                index++;
-            }
-            else
-                index += step;
+            history.Loaded(request, step);
             NavigationDelegate?.DidCommitNavigation(this, navigation);
             EstimatedProgress = 1;
             NavigationDelegate?.DidFinishNavigation(this, navigation);
         }
 
         WKFrameInfo MainFrameInfo() =>
-            new WKFrameInfo { MainFrame = true, Request = index >= 0 ? history[index] : new NSUrlRequest(Url ?? new NSUrl("about:blank")) };
+            new WKFrameInfo { MainFrame = true, Request = history.Current ?? new NSUrlRequest(Url ?? new NSUrl("about:blank")) };
 
         // Stand-in input: the page's JavaScript calls alert/confirm/prompt or opens a link in a new window (target=_blank).
         public Task RunJavaScriptAlert(string message)
