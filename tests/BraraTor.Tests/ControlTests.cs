@@ -144,11 +144,11 @@ namespace BraraTor.Tests
         [Fact]
         public void ImageHighlightsWhileTouchedAndScalesDownOnce()
         {
-            TestApp.WritePng(Path.Combine(TestApp.Documents, "big.png"), 1000, 1000);
+            TestApp.WritePng(Path.Combine(TestApp.Documents, "big.png"), 1000, 500);
             var image = new MiracleImage { IsClickable = true };
             var renderer = TestApp.Show<MiracleImageRenderer>(image, 100, 100);
             image.FilePath = "Documents/big.png";
-            TestApp.DrainUntil(() => renderer.Control.Image != null && renderer.Control.Image.Size.Width == 200);
+            TestApp.DrainUntil(() => renderer.Control.Image != null && renderer.Control.Image.Size.Width == 200 && renderer.Control.Image.Size.Height == 100);
             Assert.NotNull(renderer.Control.HighlightedImage);
 
             renderer.TouchesBegan(new NSSet(), new UIEvent());

@@ -65,10 +65,11 @@ namespace BraraTor.Tests
             Assert.Equal(new[] { 0d, 0d, 20d }, frames.Select(f => (double)f.Y));
 
             var shortText = new MiracleSegmentedControl { ItemsSource = new[] { "A", "B" } };
-            var longText = new MiracleSegmentedControl { ItemsSource = new[] { "Monday", "Tuesday" } };
+            var longText = new MiracleSegmentedControl { ItemsSource = new[] { "Alpha", "Bravo", "Charlie", "Delta", "Echo" } };
             Segmented(shortText);
             Segmented(longText);
             Assert.True(longText.WidthRequest > shortText.WidthRequest && shortText.WidthRequest > 0);
+            Assert.True(longText.WidthRequest / 5 > "Charlie".StringSize(longText.Font.ToUIFont()).Width);
             Assert.True(longText.HeightRequest > 0);
         }
 

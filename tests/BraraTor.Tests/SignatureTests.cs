@@ -32,13 +32,14 @@ namespace BraraTor.Tests
         [Fact]
         public void SignThenSaveWritesThePngAndShowsIt()
         {
-            var element = new MiracleSignaturePad { CaptionText = "Sign here", CaptionTextColor = Red, StrokeColor = Red, StrokeWidth = 4, ID = "7" };
+            var element = new MiracleSignaturePad { CaptionText = "Sign here", CaptionTextColor = Red, PromptText = ">>", StrokeColor = Red, StrokeWidth = 4, ID = "7" };
             var renderer = Signature(element);
 
             var pad = OpenPad(renderer.Control, "Sign");
             Assert.Contains(TestApp.OnScreen<UILabel>(), l => l.Text == "Sign");
             Assert.Equal("Sign here", pad.Caption.Text);
             Assert.Equal(Red.ToUIColor(), pad.Caption.TextColor);
+            Assert.Equal(">>", pad.SignaturePrompt.Text);
             Assert.Equal(Red.ToUIColor(), pad.StrokeColor);
             Assert.Equal(4f, pad.StrokeWidth);
 

@@ -131,8 +131,13 @@ namespace BraraTor.Tests
         {
             using (var server = new WebServer { User = "ada", Password = "right", Scheme = "NTLM" })
             {
-                var web = Browser<UIWebView>(new MiracleWebView { Source = new UrlWebViewSource { Url = server.Url + "old" }, UserName = "ada", Password = "right" }, "7.1");
+                var web = Browser<UIWebView>(new MiracleWebView { Source = new UrlWebViewSource { Url = server.Url + "old" } }, "7.1");
+                TestApp.DrainUntil(() => Alert() != null && Alert().Title == "Login");
+                Alert().GetTextField(0).Text = "ada";
+                Alert().GetTextField(1).Text = "right";
+                Alert().TapButton(1);
                 TestApp.DrainUntil(() => web.LoadedText == "<html>old</html>");
+                Assert.DoesNotContain(UIAlertView.ShownAlerts, a => a.Title == "Login");
             }
 
             var failing = Browser<UIWebView>(new MiracleWebView { Source = new UrlWebViewSource { Url = "http://127.0.0.1:1/gone" } }, "7.1");

@@ -182,7 +182,7 @@ namespace BraraTor.iOS.UI.Renderers
                     calculatedWidth = iWidthAdj > calculatedWidth ? iWidthAdj : calculatedWidth;
 				}
 				int iNumOfButtonsPerRow = control.ButtonsPerRow > 0 ? control.ButtonsPerRow : buttons.Count;
-				control.WidthRequest = calculatedWidth * 3;
+				control.WidthRequest = calculatedWidth * iNumOfButtonsPerRow;
 				if (control.Height <= 0)
 				{
 					AdjustHeight();

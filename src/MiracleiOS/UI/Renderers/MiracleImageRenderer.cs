@@ -121,7 +121,7 @@ namespace BraraTor.iOS.UI.Renderers
 			return await Task.Factory.StartNew (() => {
                 UIImage resultImage;
                 var sourceSize = sourceImage.Size;
-                var maxResizeFactor = Math.Max(maxWidth / sourceSize.Width, maxHeight / sourceSize.Height);
+                var maxResizeFactor = Math.Min(maxWidth / sourceSize.Width, maxHeight / sourceSize.Height);
                 if (maxResizeFactor > 1)
                 {
                     return sourceImage;

@@ -247,9 +247,6 @@ namespace BraraTor.iOS.UI.Renderers
                 this.signaturePad.ClearLabel.LineBreakMode = UILineBreakMode.Clip;
                 this.signaturePad.ClearLabel.Font = this.signaturePad.ClearLabel.Font.WithSize(13);
 
-                if (!string.IsNullOrWhiteSpace(elm.PromptText))
-                    this.signaturePad.SignaturePrompt.Text = elm.PromptText;
-
                 if (elm.PromptTextColor != Color.Default)
                     this.signaturePad.SignaturePrompt.TextColor = elm.PromptTextColor.ToUIColor();
 
@@ -290,6 +287,9 @@ namespace BraraTor.iOS.UI.Renderers
 
                 //showInView
                 signatureDialog.showInView(pageView, true);
+
+                if (!string.IsNullOrWhiteSpace(elm.PromptText))
+                    this.signaturePad.SignaturePrompt.Text = elm.PromptText;
 
                 if (points != null)
                 {

@@ -14,6 +14,7 @@ namespace BraraTor.iOS.UI.Renderers.Support.WebView
 	public class WebBrowserForIOS7 : BaseWebBrowser<UIWebView>
 	{
 		static Logger log = Logger.GetInstance("WebBrowserForIOS7");
+		NSUrlConnection connection;
 		public WebBrowserForIOS7 (BraraTor.UI.Controls.MiracleWebView element) : base (element)
 		{
 		}
@@ -35,7 +36,8 @@ namespace BraraTor.iOS.UI.Renderers.Support.WebView
 		public override void Navigate (string url)
 		{
 			if (webView != null) {
-				new NSUrlConnection (new NSUrlRequest (new NSUrl (url)), new RxTermNsurlConnectionDelegate (element) { _webview = webView }, true);
+				if (connection != null) connection.Cancel ();
+				connection = new NSUrlConnection (new NSUrlRequest (new NSUrl (url)), new RxTermNsurlConnectionDelegate (element) { _webview = webView }, true);
 				webView.LoadRequest (new NSUrlRequest (new NSUrl (url)));
 			}
 		}
