@@ -113,6 +113,10 @@ namespace BraraTor.Tests
             Assert.Equal(0.5f, control.Layer.Opacity);
             var unlimited = TestApp.Show<MiracleEditorRenderer>(new MiracleEditor());
             Assert.False(unlimited.Control.ScrollEnabled);
+            var growing = new MiracleEditor { MaximumHeight = 0, MinimumHeightRequest = 40 };
+            TestApp.Show<MiracleEditorRenderer>(growing, 300, 40);
+            growing.Text = string.Concat(Enumerable.Repeat("word ", 40));
+            Assert.InRange(growing.HeightRequest, 41, 1000);
         }
 
         [Fact]

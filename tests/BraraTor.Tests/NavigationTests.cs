@@ -43,6 +43,12 @@ namespace BraraTor.Tests
             AppController.GetInstance().UpdateProgress(1f);
             TestApp.DrainUntil(() => progress.Frame.Width == 375);
             TestApp.DrainUntil(() => progress.Frame.Width == 0, 4000);
+
+            AppController.GetInstance().UpdateProgress(1f);
+            MainQueue.Drain();
+            ((IDisposable)TestApp.Root).Dispose();
+            AppController.GetInstance().UpdateProgress(0.5f);
+            MainQueue.Drain();
         }
 
         [Fact]

@@ -124,6 +124,12 @@ namespace BraraTor.Tests
             Assert.Equal("2", field.Text);
             Assert.Equal(1, pager.SelectedPage);
             Assert.Equal("page 2", ShownPage(renderer));
+
+            var next = Pager(MiraclePagerView.PagerSelectorStyle.TABS);
+            renderer.SetElement(next);
+            Foundation.MainQueue.Drain();
+            next.SelectedPage = 2;
+            Assert.Equal("page 3", ShownPage(renderer));
         }
 
         [Fact]

@@ -29,10 +29,7 @@ namespace BraraTor.iOS.UI.Renderers
 		{
 			if (e.OldElement != null)
 			{				
-				Device.BeginInvokeOnMainThread(() =>
-				{
-					CleanUp(e);
-				});
+				CleanUp(e);
 			}
 
 			if (e.NewElement != null)
@@ -89,7 +86,7 @@ namespace BraraTor.iOS.UI.Renderers
                 page.Dispose();
             }
             pages.Clear();
-            pages = null;
+            pages = new List<PagerViewItem>();
 
 		    if (pager != null)
 			{
@@ -210,11 +207,12 @@ namespace BraraTor.iOS.UI.Renderers
 				}
 			}
 
-			if (Element.SelectorStyle == MiraclePagerView.PagerSelectorStyle.PICKER)
-			{
-				if (picker != null)
-					picker.ItemSelected -= selector_ItemSelected;
-			}
+			if (picker != null)
+				picker.ItemSelected -= selector_ItemSelected;
+			if (segmented != null)
+				segmented.ItemSelected -= selector_ItemSelected;
+			foreach (var view in selectorContainer.Subviews)
+				view.RemoveFromSuperview();
 
 		    if (titles.Count > 0)
 			{

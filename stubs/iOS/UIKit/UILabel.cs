@@ -21,7 +21,7 @@ public partial class UILabel : UIView
 
     public NSAttributedString AttributedText
     {
-        get => new NSMutableAttributedString(attributed ?? new NSAttributedString(text ?? ""));
+        get => new NSAttributedString(attributed ?? new NSAttributedString(text ?? ""));
         set { attributed = value == null ? null : new NSMutableAttributedString(value); text = value?.Value; SetNeedsDisplay(); }
     }
 

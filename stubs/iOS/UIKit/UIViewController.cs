@@ -42,6 +42,8 @@ public partial class UIViewController : UIResponder
 
     public bool IsViewLoaded => view != null;
     public void LoadViewIfNeeded() { _ = View; }
+    // Released, as UIKit deallocates a controller nothing else holds: its view no longer calls it.
+    protected override void Dispose(bool disposing) { if (view != null) view.Controller = null; base.Dispose(disposing); }
     public virtual void LoadView() => View = new UIView(UIScreen.MainScreen.Bounds);
     public virtual void ViewDidLoad() { }
     public virtual void ViewWillAppear(bool animated) { }

@@ -140,11 +140,11 @@ namespace BraraTor.iOS.UI.Renderers
 							using (result) {
 								Control.ContentScaleFactor = 0.0f;
 								Control.ImageView.ContentScaleFactor = 0.0f;
-								using (UIImage disabledImage = MiracleUtils.GetColoredImage (result, UIColor.FromRGBA (0f, 0f, 0f, 128f), 0.5f)) {
+								using (UIImage disabledImage = MiracleUtils.GetColoredImage (result, UIColor.FromRGBA (0, 0, 0, 128), 0.5f)) {
 									Control.SetBackgroundImage (disabledImage, UIControlState.Selected);
 									Control.SetBackgroundImage (disabledImage, UIControlState.Highlighted);
 								}
-								using (UIImage highlightedImage = MiracleUtils.GetColoredImage (result, UIColor.FromRGBA (128f, 128f, 128f, 64f), 0.5f)) {
+								using (UIImage highlightedImage = MiracleUtils.GetColoredImage (result, UIColor.FromRGBA (128, 128, 128, 64), 0.5f)) {
 									Control.SetBackgroundImage (highlightedImage, UIControlState.Disabled);
 								}
 

@@ -74,7 +74,7 @@ namespace BraraTor.iOS.UI.Renderers
 					// Hack for Xamarin.Forms 3.3.0 -- The pages do not seem to be layed out correctly before the elements are shown on the screen.
 					var newHeight = (int)MeasureTextSize (Control.Text, Control.Frame.Width, Control.Font);	
 					if (newHeight > editor.Height) {
-						if (editor.MaximumHeight < 0 || newHeight < editor.MaximumHeight)
+						if (editor.MaximumHeight <= 0 || newHeight < editor.MaximumHeight)
 							editor.HeightRequest = newHeight;
 						else
 							editor.HeightRequest = editor.MaximumHeight;

@@ -26,6 +26,7 @@ namespace BraraTor.iOS.UI.Renderers
 
             if (e.OldElement != null)
             {
+                ((AppDelegate)UIApplication.SharedApplication.Delegate).appController.OnProgressUpdate -= OnProgressUpdate;
                 page = null;
                 view = null;
                 progressView = null;
@@ -55,6 +56,7 @@ namespace BraraTor.iOS.UI.Renderers
         private void OnProgressUpdate(object sender, EventArgs e)
         {
             float progress = (e as AppProgressUpdateEventArgs).progress;
+            UIView progressView = this.progressView, view = this.view;
             Device.BeginInvokeOnMainThread(async () =>
             {
 

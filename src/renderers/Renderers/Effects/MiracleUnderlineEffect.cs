@@ -43,7 +43,7 @@ namespace BraraTor.iOS.UI.Renderers.Effects
                 if (Control is UILabel)
                 {
                     UILabel label = (UILabel)Control;
-                    attrtext = (NSMutableAttributedString)label.AttributedText;
+                    attrtext = new NSMutableAttributedString(label.AttributedText);
                 }
                 else if (Control is UITextField)
                 {
@@ -53,7 +53,7 @@ namespace BraraTor.iOS.UI.Renderers.Effects
                 else if (Control is UIButton)
                 {
                     UIButton button = (UIButton)Control;
-                    attrtext = (NSMutableAttributedString)button.TitleLabel.AttributedText; 
+                    attrtext = new NSMutableAttributedString(button.TitleLabel.AttributedText); 
 
                 }
                 all = new NSRange(0, attrtext.Length);

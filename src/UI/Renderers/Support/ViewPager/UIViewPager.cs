@@ -207,7 +207,7 @@ namespace BraraTor.iOS.UI.Renderers.Support.ViewPager
         public override void ViewWillLayoutSubviews()
         {
             base.ViewWillLayoutSubviews();
-            nativeView.Frame = View.Frame;
+            nativeView.Frame = View.Bounds;
             nativeView.LayoutSubviews();
         }
 
