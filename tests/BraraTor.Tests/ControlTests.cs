@@ -171,6 +171,12 @@ namespace BraraTor.Tests
             System.Threading.Thread.Sleep(200);
             MainQueue.Drain();
             Assert.Null(renderer.Control.Image);
+
+            var other = new MiracleImage();
+            renderer.SetElement(other);
+            other.Source = ImageSource.FromFile(good);
+            MainQueue.Drain();
+            Assert.NotNull(renderer.Control.Image);
         }
 
         [Fact]

@@ -56,6 +56,12 @@ namespace BraraTor.Tests
             TestApp.Tap(TestApp.Find<UIButton>(renderer.Control).Single(b => b.Title(UIControlState.Normal) == "Clear"));
             Assert.Null(element.Signature);
             Assert.Null(TestApp.Find<UIImageView>(renderer.Control).Single().Image);
+
+            var other = new MiracleSignaturePad { ID = "8" };
+            renderer.SetElement(other);
+            OpenPad(renderer.Control, "Sign").AddStroke(new CGPoint(10, 10), new CGPoint(100, 60));
+            TestApp.Tap(TestApp.Button("Save"));
+            Assert.NotNull(other.Signature);
         }
 
         [Fact]
@@ -97,7 +103,7 @@ namespace BraraTor.Tests
         {
             TestApp.WritePng(Path.Combine(TestApp.Documents, "photo.png"), 300, 200);
             var picker = new MiracleImagePicker { Value = new FileData { FilePath = "Documents/photo.png" } };
-            TestApp.Show<MiracleImagePickerRenderer>(picker, 300, 400);
+            var renderer = TestApp.Show<MiracleImagePickerRenderer>(picker, 300, 400);
 
             var pad = OpenPad(TestApp.Find<UIView>(UIApplication.SharedApplication.KeyWindow).First(), "Annotate");
             Assert.Contains(TestApp.OnScreen<UILabel>(), l => l.Text == "Annotate");
@@ -118,6 +124,13 @@ namespace BraraTor.Tests
                 Assert.Equal(SKColors.Lime, merged.GetPixel(150, 100));
             }
             TestApp.DrainUntil(() => picker.Image.Source is FileImageSource source && source.File == picker.Value.FilePath);
+
+            var other = new MiracleImagePicker { Value = picker.Value };
+            renderer.SetElement(other);
+            other.AnnotateButton.SendClicked();
+            TestApp.OnScreen<Pad>().Single(p => p.Window != null).AddStroke(new CGPoint(0, 50), new CGPoint(300, 50));
+            TestApp.Tap(TestApp.Button("Save"));
+            Assert.NotEqual(picker.Value.FilePath, other.Value.FilePath);
         }
     }
 }

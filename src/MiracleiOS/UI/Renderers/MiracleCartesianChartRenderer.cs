@@ -44,6 +44,7 @@ namespace BraraTor.iOS.UI.Renderers
         void SetChart()
         {
             chartModel = Element.Chart;
+            if (chart != null) { chart.RemoveFromSuperview(); chart.Dispose(); }
             chart = new TChart();
             chart.Chart = chartModel;
             this.SetNativeControl(chart);

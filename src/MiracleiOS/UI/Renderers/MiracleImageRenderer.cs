@@ -24,6 +24,7 @@ namespace BraraTor.iOS.UI.Renderers
 			if (e.OldElement != null)
 			{
 				img = null;
+				isImgDirty = isImgSet = false;
 			}
 			if (e.NewElement != null)
 			{
@@ -49,6 +50,7 @@ namespace BraraTor.iOS.UI.Renderers
                     {
                         isImgDirty = true;
                     }
+                    if (img != null) img.Dispose();
                     img = null;
                 } catch (Exception )
                 {

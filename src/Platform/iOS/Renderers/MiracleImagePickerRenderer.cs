@@ -47,6 +47,8 @@ namespace BraraTor.iOS.UI.Renderers
 
             if (e.NewElement != null)
             {
+                if (fileSystem == null) fileSystem = new FileSystem_iOS();
+                if (strokeColor == null) strokeColor = Color.FromHex("#42C0FB").ToUIColor();
                 if (e.NewElement.AnnotateButton != null)
                 {
                     e.NewElement.AnnotateButton.Clicked += AnnotateButton_Clicked;
@@ -130,7 +132,7 @@ namespace BraraTor.iOS.UI.Renderers
                             var imageFilePath = Element.Value.FilePath;
 
                             // Check if it is a marked PNG image.
-                            bool isPNG = imageFilePath.Contains(".png");
+                            bool isPNG = imageFilePath.EndsWith(".png", StringComparison.OrdinalIgnoreCase);
                             string path = fileSystem.GetFilePath(Element.Value.FilePath, true, true);
                             if (!String.IsNullOrEmpty(path))
                             {

@@ -55,6 +55,7 @@ namespace BraraTor.iOS.UI.Renderers
 
             if (e.NewElement != null)
             {
+                if (fileSystem == null) fileSystem = new FileSystem_iOS();
                 signaturePad = new SignaturePad2.SignaturePadView();
                 Element.SetInternals(x =>
                 {

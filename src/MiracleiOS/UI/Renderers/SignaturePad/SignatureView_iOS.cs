@@ -281,13 +281,13 @@ namespace BraraTor.iOS.UI.Renderers
 
         protected override void Dispose(bool disposing)
         {
-            signaturePad.Dispose();
+            signaturePad?.Dispose();
             signaturePad = null;
-            btnSave.Dispose();
+            btnSave?.Dispose();
             btnSave = null;
-            btnCancel.Dispose();
+            btnCancel?.Dispose();
             btnCancel = null;
-            btnClear.Dispose();
+            btnClear?.Dispose();
             btnClear = null;
             btnColorPicker?.Dispose();
             btnColorPicker = null;

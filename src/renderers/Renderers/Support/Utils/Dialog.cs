@@ -72,8 +72,8 @@ namespace BraraTor.iOS.UI.Renderers.Support.Utils
 
         protected override void Dispose(bool disposing)
         {
-            containerView.Dispose();
-            titleLabel.Dispose();
+            containerView?.Dispose();
+            titleLabel?.Dispose();
 
             base.Dispose(disposing);
         }

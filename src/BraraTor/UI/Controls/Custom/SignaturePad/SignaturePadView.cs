@@ -71,7 +71,7 @@ namespace BraraTor.UI.Controls.Custom.SignaturePad
         public IEnumerable<DrawPoint> Points
         {
             get { return getPoints == null ? Enumerable.Empty<DrawPoint>() : getPoints(); }
-            set { setPoints(value); }
+            set { if (setPoints != null) setPoints(value); }
         }
 
         public bool IsBlank
