@@ -48,6 +48,10 @@ namespace BraraTor.Tests
                 view.ShowOpenExternal = false;
                 Assert.Null(topBar.Superview);
             }
+
+            var failing = Browser<WKWebView>(new MiracleWebView { Source = new UrlWebViewSource { Url = "http://127.0.0.1:1/gone" } });
+            TestApp.DrainUntil(() => !failing.IsLoading);
+            Assert.False(UIApplication.SharedApplication.NetworkActivityIndicatorVisible);
         }
 
         [Fact]
@@ -94,6 +98,13 @@ namespace BraraTor.Tests
                 TestApp.DrainUntil(() => web.LoadedText == "<html>secret</html>");
                 Assert.Equal("right", AppController.GetInstance().GetHTTPAuthCredentials("127.0.0.1").Password);
             }
+            using (var server = new WebServer { User = "ada", Password = "right" })
+            {
+                var web = Browser<WKWebView>(new MiracleWebView { Source = new UrlWebViewSource { Url = server.Url + "secret" } });
+                TestApp.DrainUntil(() => Alert() != null);
+                Alert().TapButton(0);
+                TestApp.DrainUntil(() => !web.IsLoading);
+            }
         }
 
         [Fact]
@@ -138,6 +149,30 @@ namespace BraraTor.Tests
                 Alert().TapButton(1);
                 TestApp.DrainUntil(() => web.LoadedText == "<html>old</html>");
                 Assert.DoesNotContain(UIAlertView.ShownAlerts, a => a.Title == "Login");
+            }
+            using (var server = new WebServer { User = "ada", Password = "right", Scheme = "NTLM" })
+            {
+                var old = Browser<UIWebView>(new MiracleWebView { Source = new UrlWebViewSource { Url = server.Url + "old" } }, "7.1");
+                TestApp.DrainUntil(() => Alert() != null);
+                Alert().TapButton(0);
+                TestApp.DrainUntil(() => old.LoadedText == "denied");
+                var request = new Foundation.NSUrlRequest(new Foundation.NSUrl(server.Url + "new"));
+                UIWebView Connect(string user, string password)
+                {
+                    var page = new UIWebView(new CoreGraphics.CGRect(0, 0, 320, 480));
+                    new Foundation.NSUrlConnection(request, new ConnectionDelegate(page, new MiracleWebView { UserName = user, Password = password }), true);
+                    return page;
+                }
+                var wrong = Connect("ada", "wrong");
+                wrong.LoadRequest(request);
+                TestApp.DrainUntil(() => wrong.LoadedText == "denied");
+                var cancelled = Connect(null, null);
+                TestApp.DrainUntil(() => Alert() != null && Alert().Title == "Login");
+                Alert().TapButton(0);
+                cancelled.LoadRequest(request);
+                TestApp.DrainUntil(() => cancelled.LoadedText == "denied");
+                var right = Connect("ada", "right");
+                TestApp.DrainUntil(() => right.LoadedText == "<html>new</html>");
             }
 
             var failing = Browser<UIWebView>(new MiracleWebView { Source = new UrlWebViewSource { Url = "http://127.0.0.1:1/gone" } }, "7.1");

@@ -35,18 +35,18 @@ namespace BraraTor.iOS.UI.Renderers.Support.WebView
         {            
             var apiResponse = (NSHttpUrlResponse)response;            
             httpStatusCode = apiResponse.StatusCode;
+            _responseBuilder.Clear();
             Console.WriteLine("Response Received: " + httpStatusCode);
         }
 
         public override void ReceivedData(NSUrlConnection connection, NSData data)
         {
-            _responseBuilder.Clear();
             Console.WriteLine("Entered ReceivedData");
             _responseBuilder.Append(data);
             
             if(!loaded)
             {
-                webView.LoadRequest(new NSUrlRequest(new NSUrl("http://www.google.com")));
+                webView.LoadRequest(connection.CurrentRequest);
                 loaded = true;
             }
             Console.WriteLine("Exited ReceivedData");
@@ -84,6 +84,7 @@ namespace BraraTor.iOS.UI.Renderers.Support.WebView
                 }
                 else
                 {
+                    challenge.Sender.CancelAuthenticationChallenge(challenge);
                     alert.DismissWithClickedButtonIndex(0, true);
                 }
             };
@@ -136,6 +137,10 @@ namespace BraraTor.iOS.UI.Renderers.Support.WebView
                         PerformHTTPAuthentication(connection, challenge, webViewCred.UserName, webViewCred.Password);
 
                     }
+                }
+                else
+                {
+                    challenge.Sender.CancelAuthenticationChallenge(challenge);
                 }
 
             }

@@ -180,6 +180,11 @@ namespace BraraTor.iOS.UI.Renderers.Support.WebView
             StopAllProgressAndAnimations (webView);
         }
 
+        public override void DidFailProvisionalNavigation (WKWebView webView, WKNavigation navigation, NSError error)
+        {
+            StopAllProgressAndAnimations (webView);
+        }
+
         void StopAllProgressAndAnimations (WKWebView webView)
         {
             progressSpinner.StopAnimating();
@@ -210,7 +215,7 @@ namespace BraraTor.iOS.UI.Renderers.Support.WebView
             }
             else
             {
-                challenge.Sender.CancelAuthenticationChallenge(challenge);
+                completionHandler(NSUrlSessionAuthChallengeDisposition.CancelAuthenticationChallenge, null);
             }
             Console.WriteLine("Exiting PerformHTTPAuthentication");
         }
@@ -237,6 +242,7 @@ namespace BraraTor.iOS.UI.Renderers.Support.WebView
                 }
                 else
                 {
+                    completionHandler(NSUrlSessionAuthChallengeDisposition.CancelAuthenticationChallenge, null);
                     alert.DismissWithClickedButtonIndex(0, true);
                 }
             };

@@ -72,6 +72,12 @@ namespace BraraTor.iOS.UI.Renderers.Support.WebView
 			}				
 		}
 
+		protected override void Dispose (bool disposing)
+		{
+			if (connection != null) connection.Cancel ();
+			base.Dispose (disposing);
+		}
+
 
 	}
 }

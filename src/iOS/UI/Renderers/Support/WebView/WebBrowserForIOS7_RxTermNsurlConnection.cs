@@ -74,6 +74,7 @@ namespace BraraTor.iOS.UI.Renderers.Support.WebView
 					alert.DismissWithClickedButtonIndex (1, true);
 
 				} else {
+					challenge.Sender.CancelAuthenticationChallenge (challenge);
 					alert.DismissWithClickedButtonIndex (0, true);
 				}
 			};
