@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading.Tasks;
 using BraraTor.iOS.UI.Dialogs;
 using BraraTor.UI;
 using UIKit;
@@ -26,6 +27,7 @@ namespace BraraTor.Tests
             var no = dialogs.Confirm("Delete", "Delete it?", "Yes", "No");
             TestApp.Tap(TestApp.Button("No"));
             Assert.False(no.Result);
+            new MessageDialog(UIScreen.MainScreen.Bounds).Dispose();
         }
 
         [Fact]
@@ -42,6 +44,10 @@ namespace BraraTor.Tests
             Assert.DoesNotContain(TestApp.OnScreen<UIButton>(), b => !b.Hidden && b.Title(UIControlState.Normal) == "Cancel");
             TestApp.Tap(TestApp.Button("Ok"));
             Assert.True(prompt.Result);
+
+            var bare = dialogs.Prompt("Saved", null, "Ok");
+            TestApp.Tap(TestApp.Button("Ok"));
+            Assert.True(bare.Result);
         }
 
         [Fact]
@@ -75,9 +81,21 @@ namespace BraraTor.Tests
 
             var shown = dialogs.ShowDialog(content, null, null, "Title");
             Assert.Contains(TestApp.OnScreen<UILabel>(), l => l.Text == "Pick a pump");
-            TestApp.Tap(TestApp.Button("Ok"));
+            TestApp.Tap(TestApp.Button("Yes"));
             Assert.True(shown.IsCompleted && shown.Result);
             Assert.DoesNotContain(TestApp.OnScreen<UILabel>(), l => l.Text == "Pick a pump");
+
+            var empty = dialogs.ShowDialog(null, null, null, "Title", "Go", "Back");
+            TestApp.Tap(TestApp.Button("Back"));
+            Assert.False(empty.Result);
+
+            string cancelled = null;
+            dialogs.ShowDialog(new Label { Text = "Pick a pump" }, null, null, "Title");
+            var other = dialogs.ShowDialog(new Label { Text = "Pick a tank" }, null, n => Task.FromResult((cancelled = n) != null), "Title", "Go", "Back");
+            Assert.Contains(TestApp.OnScreen<UILabel>(), l => l.Text == "Pick a tank");
+            Assert.DoesNotContain(TestApp.OnScreen<UILabel>(), l => l.Text == "Pick a pump");
+            TestApp.Tap(TestApp.Button("Back"));
+            Assert.True(other.IsCompleted && !other.Result && cancelled == "Back");
         }
     }
 }

@@ -191,8 +191,9 @@ namespace BraraTor.Tests
             var gallery = Resolver.Resolve<ISaveGallery>();
             var path = TestApp.WritePng(System.IO.Path.Combine(TestApp.Documents, "g.png"), 40, 30);
 
-            Assert.True(gallery.SaveImage(path).Result);
-            TestApp.DrainUntil(() => library.Assets.Count == 1);
+            var saved = gallery.SaveImage(path);
+            TestApp.DrainUntil(() => saved.IsCompleted);
+            Assert.True(saved.Result && library.Assets.Count == 1);
             Assert.Equal(PHAuthorizationStatus.Authorized, PHPhotoLibrary.AuthorizationStatus);
             gallery.SaveImage(path).Wait();
             TestApp.DrainUntil(() => library.Assets.Count == 2);
@@ -210,9 +211,10 @@ namespace BraraTor.Tests
             var library = EmptyLibrary(false);
             var path = TestApp.WritePng(System.IO.Path.Combine(TestApp.Documents, "g.png"), 40, 30);
 
-            Resolver.Resolve<ISaveGallery>().SaveImage(path).Wait();
-            TestApp.DrainUntil(() => PHPhotoLibrary.AuthorizationStatus == PHAuthorizationStatus.Denied);
-            MainQueue.Drain();
+            var saved = Resolver.Resolve<ISaveGallery>().SaveImage(path);
+            TestApp.DrainUntil(() => saved.IsCompleted);
+            Assert.False(saved.Result);
+            Assert.Equal(PHAuthorizationStatus.Denied, PHPhotoLibrary.AuthorizationStatus);
             Assert.Empty(library.Albums);
             Assert.Empty(library.Assets);
         }

@@ -31,7 +31,7 @@ namespace BraraTor.iOS.UI
             UIApplication.SharedApplication.KeyWindow.RootViewController.Add(messageDialog.View);
         }
 
-        void CreateViewDialog(View view, String title = "")
+        void CreateViewDialog(View view, String title = "", String positiveButtonText = "Yes", String negativeButtonText = "No")
         {
             CGRect bounds = UIScreen.MainScreen.Bounds;
 
@@ -43,7 +43,7 @@ namespace BraraTor.iOS.UI
                 bounds.Size = new CGSize(bounds.Size.Height, bounds.Size.Width);
             }
 
-            viewDialog = new ViewDialog(bounds, view, title, "Yes", "No");
+            viewDialog = new ViewDialog(bounds, view, title, positiveButtonText, negativeButtonText);
             UIApplication.SharedApplication.KeyWindow.RootViewController.Add(viewDialog.View);
         }
 
@@ -140,7 +140,7 @@ namespace BraraTor.iOS.UI
             TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
             if (viewDialog == null)
             {
-                CreateViewDialog(view, title);
+                CreateViewDialog(view, title, positiveButtonText, negativeButtonText);
             }
             if (progressDialog != null)
             {
@@ -149,12 +149,14 @@ namespace BraraTor.iOS.UI
             }
             if (viewDialog != null)
             {
-                viewDialog.OnHide += (result) =>
+                viewDialog.OnHide += async (result) =>
                 {
                     if (viewDialog != null) viewDialog = null;
+                    if (result && OKHandler != null) await OKHandler(positiveButtonText);
+                    if (!result && CancelHandler != null) await CancelHandler(negativeButtonText);
                     tcs.SetResult(result);
                 };
-                viewDialog.UpdateValues(view, title, "Ok", null);
+                viewDialog.UpdateValues(view, title, positiveButtonText, negativeButtonText);
             }
             else
             {

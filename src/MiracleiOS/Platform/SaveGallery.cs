@@ -46,7 +46,7 @@ namespace BraraTor.iOS.Platform
 					{
 
 						if (PHPhotoLibrary.AuthorizationStatus == PHAuthorizationStatus.Authorized)
-							CreateAlbum(fileName);
+							CreateAlbum(fileName, tcs);
 
 						else
 							Device.BeginInvokeOnMainThread(async () =>
@@ -56,15 +56,16 @@ namespace BraraTor.iOS.Platform
 
 									if (status == PHAuthorizationStatus.Authorized)
 									{
-										CreateAlbum(fileName);
+										CreateAlbum(fileName, tcs);
 
 
 									}
+									else
+										tcs.TrySetResult(false);
 								});
 
 
 
-						tcs.TrySetResult(true);
 
 					}
 
@@ -82,7 +83,7 @@ namespace BraraTor.iOS.Platform
 		}
 
 
-		private void CreateAlbum(string imageUrl)
+		private void CreateAlbum(string imageUrl, TaskCompletionSource<bool> tcs)
 		{
 			PHAssetCollection assetCollection = null;
 			PHObjectPlaceholder assetCollectionPlaceholder = null;
@@ -101,7 +102,7 @@ namespace BraraTor.iOS.Platform
 
 				albumFound = true;
 				assetCollection = collection.firstObject as PHAssetCollection;
-				SaveImageToAlbum(imageUrl, assetCollection);
+				SaveImageToAlbum(imageUrl, assetCollection, tcs);
 
 			}
 
@@ -124,9 +125,11 @@ namespace BraraTor.iOS.Platform
 
 						assetCollection = collectionFetchResult.firstObject as PHAssetCollection;
 
-						SaveImageToAlbum(imageUrl, assetCollection);
+						SaveImageToAlbum(imageUrl, assetCollection, tcs);
 
 					}
+					else
+						tcs.TrySetException(new Exception(error.LocalizedDescription));
 
 				});
 
@@ -138,7 +141,7 @@ namespace BraraTor.iOS.Platform
 
 
 
-		private void SaveImageToAlbum(string imageUrl, PHAssetCollection assetCollection)
+		private void SaveImageToAlbum(string imageUrl, PHAssetCollection assetCollection, TaskCompletionSource<bool> tcs)
 		{
 
 
@@ -165,9 +168,11 @@ namespace BraraTor.iOS.Platform
 				{
 					if (!success)
 					{
-						throw new Exception(error.LocalizedDescription);
+						tcs.TrySetException(new Exception(error.LocalizedDescription));
 
 					}
+					else
+						tcs.TrySetResult(true);
 				}
 
 

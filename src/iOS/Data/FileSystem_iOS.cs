@@ -53,7 +53,7 @@ namespace BraraTor.iOS.Data
                     if (!Directory.Exists(path))
                         Directory.CreateDirectory(path);
 
-                    FileStream outputStream = File.Open(filePath, FileMode.Create); 
+                    using FileStream outputStream = File.Open(filePath, FileMode.Create); 
                     int read = -1; 
                     Byte[] buffer = new Byte[1024]; 
 
@@ -87,7 +87,7 @@ namespace BraraTor.iOS.Data
             if (filename.Contains("/Documents/") || filename.Contains("/Library/"))
             {
                 isPublic = filename.LastIndexOf("/Library/") <= filename.LastIndexOf("/Documents/");
-                if (filename.Contains("/Documents/"))
+                if (isPublic)
                 {
                     filename = filename.Substring(filename.LastIndexOf("/Documents/") + 11);
                 }

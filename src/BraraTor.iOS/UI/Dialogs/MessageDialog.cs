@@ -15,10 +15,10 @@ namespace BraraTor.iOS.UI.Dialogs
 
         protected override void Dispose(bool disposing)
         {
-            messageLabel.Dispose();
-            btnOk.Dispose();
-            btnCancel.Dispose();
-            container.Dispose();
+            messageLabel?.Dispose();
+            btnOk?.Dispose();
+            btnCancel?.Dispose();
+            container?.Dispose();
 
             base.Dispose(disposing);
         }
@@ -128,7 +128,7 @@ namespace BraraTor.iOS.UI.Dialogs
                 Title = title;
                 Message = message;
                 btnOk.SetTitle(positiveButtonTitle, UIControlState.Normal);
-                btnOk.Hidden = false;
+                btnOk.Hidden = (positiveButtonTitle == null);
                 btnCancel.SetTitle(negativeButtonTitle, UIControlState.Normal);
                 btnCancel.Hidden = (negativeButtonTitle == null);
 
@@ -138,7 +138,7 @@ namespace BraraTor.iOS.UI.Dialogs
 
         public nfloat ResizeHeigthWithText(UILabel label, nfloat width, nfloat maxHeight)
         {
-            var size = ((NSString)label.Text).StringSize(label.Font, new CGSize(width, maxHeight), UILineBreakMode.WordWrap);
+            var size = ((NSString)(label.Text ?? "")).StringSize(label.Font, new CGSize(width, maxHeight), UILineBreakMode.WordWrap);
             return size.Height;
         }
 

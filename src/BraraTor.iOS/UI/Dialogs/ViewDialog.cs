@@ -81,7 +81,7 @@ namespace BraraTor.iOS.UI.Dialogs
         public override void ViewDidUnload()
         {
             base.ViewDidUnload();
-            nativeView.RemoveFromSuperview();
+            if (nativeView != null) nativeView.RemoveFromSuperview();
         }
 
 
@@ -121,6 +121,7 @@ namespace BraraTor.iOS.UI.Dialogs
             {
                 Title = title;
                 childView = view;
+                if (renderer != null) ((ContentView)renderer.Element).Content = view;
                 btnOk.SetTitle(positiveButtonTitle, UIControlState.Normal);
                 btnOk.Hidden = (positiveButtonTitle == null);
                 btnCancel.SetTitle(negativeButtonTitle, UIControlState.Normal);
@@ -147,7 +148,7 @@ namespace BraraTor.iOS.UI.Dialogs
             nfloat containerY = screenCenterY - containerHeight / 2;
 
             container.Frame = new CGRect(containerX, containerY, containerWidth, containerHeight);
-            nativeView.Frame = new CGRect(0, 0, containerWidth, containerHeight - btnHeight - padding);
+            if (nativeView != null) nativeView.Frame = new CGRect(0, 0, containerWidth, containerHeight - btnHeight - padding);
             nfloat btnWidth = (containerWidth - padding * 3) / 2;
             nfloat btnY = containerHeight - btnHeight - padding / 2;
             if (!btnCancel.Hidden)
@@ -157,12 +158,12 @@ namespace BraraTor.iOS.UI.Dialogs
             }
             else
                 btnOk.Frame = new CGRect(containerWidth / 2 - btnWidth / 2, btnY, btnWidth, btnHeight);
-            renderer.SetElementSize(new Size(nativeView.Frame.Width, nativeView.Frame.Height));
-            renderer.Element.Layout(nativeView.Frame.ToRectangle());
+            if (renderer != null) renderer.SetElementSize(new Size(nativeView.Frame.Width, nativeView.Frame.Height));
+            if (renderer != null) renderer.Element.Layout(nativeView.Frame.ToRectangle());
             container.LayoutSubviews();
             container.SetNeedsLayout();
-            nativeView.LayoutSubviews();
-            nativeView.SetNeedsLayout();
+            if (nativeView != null) nativeView.LayoutSubviews();
+            if (nativeView != null) nativeView.SetNeedsLayout();
         }
 
         public class CustomContentView : ContentView

@@ -122,7 +122,7 @@ namespace BraraTor.iOS.UI.Support
                 context.TranslateCTM(0, newHeight);
                 context.ScaleCTM(1.0f, -1.0f);
                 System.Drawing.RectangleF rectangle = newWidthSet ? new System.Drawing.RectangleF(dyFactor, 0, newWidth, newHeight) : new System.Drawing.RectangleF(0, -dyFactor, newWidth, newHeight);
-                if (barColor != Xamarin.Forms.Color.Default && barColor != default(Color)) context.SetFillColor(barColor.ToCGColor());
+                if (barColor != Xamarin.Forms.Color.Default && barColor != default(Color)) { context.SetFillColor(barColor.ToCGColor()); context.FillRect(new CGRect(0, newHeight - newSize.Height, newSize.Width, newSize.Height)); }
                 context.DrawImage(rectangle, image.CGImage);
                 image2 = UIGraphics.GetImageFromCurrentImageContext();
                 UIGraphics.EndImageContext();
