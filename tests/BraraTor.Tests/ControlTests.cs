@@ -42,6 +42,13 @@ namespace BraraTor.Tests
 
             picker.IsEnabled = false;
             Assert.Equal(0.5f, renderer.Control.Layer.Opacity);
+            picker.IsEnabled = true;
+            Assert.Equal(1f, renderer.Control.Layer.Opacity);
+
+            picker.BackgroundColor = Red;
+            picker.BackgroundColor = Color.Default;
+            renderer.SetElement(new MiracleDatePicker { Font = Font.SystemFontOfSize(20) });
+            Assert.Equal("", renderer.Control.Text);
         }
 
         [Fact]
@@ -63,6 +70,13 @@ namespace BraraTor.Tests
 
             picker.IsEnabled = false;
             Assert.Equal(0.5f, renderer.Control.Layer.Opacity);
+            picker.IsEnabled = true;
+            Assert.Equal(1f, renderer.Control.Layer.Opacity);
+
+            picker.BackgroundColor = Red;
+            picker.BackgroundColor = Color.Default;
+            renderer.SetElement(new MiracleTimePicker());
+            Assert.Equal("", renderer.Control.Text);
         }
 
         [Fact]

@@ -52,6 +52,16 @@ namespace BraraTor.Tests
             Assert.Equal(normal, Segment(multiRenderer, "Day").BackgroundColor);
             multi.SelectedValues = new List<object> { "Week" };
             Assert.Equal(selected, Segment(multiRenderer, "Week").BackgroundColor);
+            Assert.Equal(new object[] { "Week" }, multi.SelectedValues);
+            TestApp.Tap(Segment(multiRenderer, "Day"));
+            multi.ItemsSource = new[] { "Day", "Week" };
+            Assert.Equal(new object[] { "Week", "Day" }, multi.SelectedValues);
+            multi.SelectedValues = null;
+            Assert.Equal(normal, Segment(multiRenderer, "Day").BackgroundColor);
+
+            var uncoloured = new MiracleSegmentedControl { ItemsSource = new[] { "Day" }, SelectedColors = new List<Color>() };
+            TestApp.Tap(Segment(Segmented(uncoloured), "Day"));
+            Assert.Equal("Day", uncoloured.SelectedValue);
         }
 
         [Fact]
@@ -71,6 +81,9 @@ namespace BraraTor.Tests
             Assert.True(longText.WidthRequest > shortText.WidthRequest && shortText.WidthRequest > 0);
             Assert.True(longText.WidthRequest / 5 > "Charlie".StringSize(longText.Font.ToUIFont()).Width);
             Assert.True(longText.HeightRequest > 0);
+
+            renderer.SetElement(new MiracleSegmentedControl { ItemsSource = new[] { "X", "Y" } });
+            Assert.Equal(2, TestApp.Find<UIButton>(renderer.Control).Count());
         }
 
         static MiraclePagerView Pager(MiraclePagerView.PagerSelectorStyle style)

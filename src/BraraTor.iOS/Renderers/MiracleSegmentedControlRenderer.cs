@@ -73,18 +73,18 @@ namespace BraraTor.iOS.UI.Renderers
             if (selectedButtons != null)
 			{
 				selectedButtons.Clear();
-				selectedButtons = null;
+				selectedButtons = new List<UIButton>();
 			}
 			selectedButton = null;
             foreach (var b in buttons)
                 b.Dispose();
             buttons.Clear();
-            buttons = null;
+            buttons = new List<UIButton>();
             if (container != null)
                 container.Dispose();
             container = null;
             items.Clear();
-			items = null;
+			items = new List<MiracleSegmentedControl.SegmentItem>();
         }
 
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -136,6 +136,9 @@ namespace BraraTor.iOS.UI.Renderers
 		void SetSelectedValues()
 		{
 			var list = Element.SelectedValues;
+			foreach (var b in selectedButtons.ToList())
+				if (list == null || !list.Contains(items[buttons.IndexOf(b)].Value))
+					SetSelectedButton(b);
 			if (list == null)
 				return;
 
@@ -347,6 +350,8 @@ namespace BraraTor.iOS.UI.Renderers
 				b.RemoveFromSuperview();
 			}
 			buttons.Clear();
+			selectedButtons.Clear();
+			selectedButton = null;
 
 			if (Element != null)
             {
@@ -381,7 +386,10 @@ namespace BraraTor.iOS.UI.Renderers
                         }
                     }
 
-                    SetSelectedValue();
+                    if (Element.MultiSelect)
+                        SetSelectedValues();
+                    else
+                        SetSelectedValue();
                 }
             }
         }
@@ -501,7 +509,7 @@ namespace BraraTor.iOS.UI.Renderers
         {
             if (Element != null)
             {
-                if (Element != null)
+                if (Element.SelectedColors.Count > 0 && Element.SelectedTextColors.Count > 0)
                 {
                     int index = buttons.IndexOf(button);
                     var bgClr = Element.SelectedColors[index < Element.SelectedColors.Count ? index : 0];

@@ -28,16 +28,15 @@ namespace BraraTor.iOS.UI.Renderers
 
                 Control.Layer.BorderWidth = 1;
                 Control.Layer.CornerRadius = 1;
-                Control.Layer.BorderColor = Control.BackgroundColor.CGColor;
+                Control.Layer.BorderColor = Control.BackgroundColor?.CGColor;
                 if (!Element.IsEnabled)
                     Control.BackgroundColor = Color.Default.ToUIColor();
 
                 miracleView.Focused += View_Focused;
             }
-            else if (e.OldElement != null)
+            if (e.OldElement != null)
             {
-                if (miracleView != null)
-                    miracleView.Focused -= View_Focused;
+                e.OldElement.Focused -= View_Focused;
             }
         }
 
@@ -90,9 +89,9 @@ namespace BraraTor.iOS.UI.Renderers
 
         void SetOpacity()
         {
-            if (Element != null && Control != null && !Element.IsEnabled)
+            if (Element != null && Control != null)
             {
-                Control.Layer.Opacity = 0.5f;
+                Control.Layer.Opacity = Element.IsEnabled ? 1f : 0.5f;
             }
         }
 
@@ -117,12 +116,12 @@ namespace BraraTor.iOS.UI.Renderers
 				if (view.Font.FontAttributes.HasFlag(FontAttributes.Bold))
 				{
 					UIFont boldFont = UIFont.FromName(font.FamilyName.Replace(" ", "") + "-Bold", font.PointSize);
-					font = (boldFont);
+					font = (boldFont ?? font);
 				}
 				else if (view.Font.FontAttributes.HasFlag(FontAttributes.Italic))
 				{
 					UIFont italicFont = UIFont.FromName(font.FamilyName.Replace(" ", "") + "-Italic", font.PointSize);
-					font = (italicFont);
+					font = (italicFont ?? font);
 				}
 
 				Control.Font = font;

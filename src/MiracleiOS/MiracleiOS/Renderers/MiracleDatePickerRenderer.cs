@@ -40,6 +40,10 @@ namespace BraraTor.iOS.UI.Renderers
                 {
                     Control.Layer.Opacity = .5f;
                 }
+                else
+                {
+                    Control.Layer.Opacity = 1f;
+                }
             }
             return;
         }
@@ -70,16 +74,16 @@ namespace BraraTor.iOS.UI.Renderers
                 if (view.Font.FontAttributes.HasFlag(FontAttributes.Bold))
                 {
                     var newFont = UIFont.FromName(uiFont.FamilyName.Replace(" ", "") + "-Bold", uiFont.PointSize);
-                    uiFont = newFont;
+                    uiFont = newFont ?? uiFont;
                 }
                 else if (view.Font.FontAttributes.HasFlag(FontAttributes.Italic))
                 {
                     var newFont = UIFont.FromName(uiFont.FamilyName.Replace(" ", "") + "-Italic", uiFont.PointSize);
-                    uiFont = newFont;
+                    uiFont = newFont ?? uiFont;
                 }
                 Control.Layer.BorderWidth = 1f;
                 Control.Layer.CornerRadius = 1f;
-                Control.Layer.BorderColor = Control.BackgroundColor.CGColor;
+                Control.Layer.BorderColor = Control.BackgroundColor?.CGColor;
                 Control.Font = uiFont;
             }
             return;

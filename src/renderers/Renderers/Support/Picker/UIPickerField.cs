@@ -134,6 +134,8 @@ namespace BraraTor.iOS.UI.Renderers.Support.Picker
                     field.ResignFirstResponder();
 
                     int selectedIndex = (int)picker.SelectedRowInComponent(0);
+                    if (selectedIndex < 0)
+                        return;
                     field.Text = values[selectedIndex];
 
                     if (handler != null)

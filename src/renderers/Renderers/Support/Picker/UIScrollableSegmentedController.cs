@@ -24,8 +24,8 @@ namespace BraraTor.iOS.UI.Renderers.Support.Picker
 
         protected override void Dispose(bool disposing)
         {
-            segmented.Dispose();
-            scrollView.Dispose();
+            segmented?.Dispose();
+            scrollView?.Dispose();
             base.Dispose(disposing);
         }
 
@@ -48,7 +48,7 @@ namespace BraraTor.iOS.UI.Renderers.Support.Picker
         {
             get
             {
-                if (segmented != null)
+                if (segmented != null && segmented.SelectedSegment >= 0)
                     return values[(int)segmented.SelectedSegment];
                 else
                     return null;
@@ -72,6 +72,8 @@ namespace BraraTor.iOS.UI.Renderers.Support.Picker
         {
             if (index == -1)
                 index = (int)segmented.SelectedSegment;
+            if (index < 0)
+                return;
             var frame = GetSegmentFrame(index);
             // no better way to get this.
             // leaving this static may create problem as the locations may vary from one device to another when
