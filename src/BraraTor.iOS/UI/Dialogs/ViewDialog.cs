@@ -158,12 +158,18 @@ namespace BraraTor.iOS.UI.Dialogs
             }
             else
                 btnOk.Frame = new CGRect(containerWidth / 2 - btnWidth / 2, btnY, btnWidth, btnHeight);
-            if (renderer != null) renderer.SetElementSize(new Size(nativeView.Frame.Width, nativeView.Frame.Height));
-            if (renderer != null) renderer.Element.Layout(nativeView.Frame.ToRectangle());
+            if (renderer != null)
+            {
+                renderer.SetElementSize(new Size(nativeView.Frame.Width, nativeView.Frame.Height));
+                renderer.Element.Layout(nativeView.Frame.ToRectangle());
+            }
             container.LayoutSubviews();
             container.SetNeedsLayout();
-            if (nativeView != null) nativeView.LayoutSubviews();
-            if (nativeView != null) nativeView.SetNeedsLayout();
+            if (nativeView != null)
+            {
+                nativeView.LayoutSubviews();
+                nativeView.SetNeedsLayout();
+            }
         }
 
         public class CustomContentView : ContentView
