@@ -1,1 +1,8 @@
-using System; namespace BraraTor.iOS.UI.Renderers.Support.WebView{using System.Runtime;using System.Collections;public enum SMIconHorizontalPosition{Left,Right}}
+namespace BraraTor.iOS.UI.Renderers.Support.WebView
+{
+	public enum SMIconHorizontalPosition
+	{
+		Left,
+		Right
+	}
+}

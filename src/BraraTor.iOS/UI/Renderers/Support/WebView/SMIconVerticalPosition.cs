@@ -1,1 +1,9 @@
-using System; namespace BraraTor.iOS.UI.Renderers.Support.WebView{using System.Runtime;using System.Collections;public enum SMIconVerticalPosition{Top,Center,Bottom}}
+namespace BraraTor.iOS.UI.Renderers.Support.WebView
+{
+	public enum SMIconVerticalPosition
+	{
+		Top,
+		Center,
+		Bottom
+	}
+}

@@ -26,8 +26,7 @@ namespace BraraTor.iOS.UI.Renderers.Support.WebView
 			base.ViewDidLoad ();
 
 
-			var webViewDelegate = new WtBWVDelegate ();
-			webView.Delegate = webViewDelegate;
+			webView.Delegate = new WebViewDelegate ();
 			backButton.Enabled = webView.CanGoBack;
 			forwardButton.Enabled = webView.CanGoForward;
 			if(element.Source != null) Navigate(element.Source.Url);

@@ -5,7 +5,7 @@ using Foundation;
 namespace BraraTor.iOS.UI.Renderers.Support.WebView
 {
 	
-	class WtBWVDelegate : UIWebViewDelegate {
+	class WebViewDelegate : UIWebViewDelegate {
 
 		#region implemented abstract members of UIWebViewDelegate
 
