@@ -57,7 +57,7 @@ namespace BraraTor.iOS.Data
                     int read = -1; 
                     Byte[] buffer = new Byte[1024]; 
 
-                    while ((read = stream.Read(buffer, 0, 1024)) > 0) 
+                    while ((read = stream.Read(buffer, 0, buffer.Length)) > 0) 
                         outputStream.Write(buffer, 0, read); 
 
                     outputStream.Close(); 

@@ -39,8 +39,7 @@ namespace BraraTor.iOS.UI
                     using (UIImage newImage = imageToCompress.Scale(new CGSize((nfloat)targetSize.Width, (nfloat)targetSize.Height)))
                     {
                         NSData data = png ? newImage.AsPNG() : newImage.AsJPEG(JPEG_QUALITY);
-                        var stream = data.AsStream();
-                        return stream;
+                        return data.AsStream();
                     }
                 }
             }
@@ -71,8 +70,7 @@ namespace BraraTor.iOS.UI
                                     using (UIImage imageToSave = imageViewNew.Image)
                                     {
                                         NSData data = png ? imageToSave.AsPNG() : imageToSave.AsJPEG(JPEG_QUALITY);
-                                        var stream = data.AsStream();
-                                        return stream;
+                                        return data.AsStream();
                                     }
                                 }
 

@@ -117,7 +117,6 @@ namespace BraraTor.iOS.UI.Renderers
 
                 using (new NSAutoreleasePool())
                 {
-                    var imageSourceHandler = MiracleUtils.GetHandler(source);
 					string path = MiracleUtils.GetImagePath (btn.BackgroundImageSource);
 
 					UIImage img = UIImage.FromBundle (MiracleUtils.ResolveImage(path.Replace(".png",""), (int)newSize.Width, (int)newSize.Height));

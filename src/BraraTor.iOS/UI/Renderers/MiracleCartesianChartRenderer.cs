@@ -55,7 +55,6 @@ namespace BraraTor.iOS.UI.Renderers
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             base.OnElementPropertyChanged(sender, e);
-            MiracleCartesianChart component = (MiracleCartesianChart)base.Element;
             Element.HandlePropertyChanged(e.PropertyName);
         }
     }

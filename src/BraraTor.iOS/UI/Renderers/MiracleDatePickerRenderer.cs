@@ -21,8 +21,7 @@ namespace BraraTor.iOS.UI.Renderers
                 SetOpacity();
                 if (Element is MiracleDatePicker && (Element as MiracleDatePicker).Font != null)
                 {
-                    MiracleDatePicker date = (MiracleDatePicker)Element;
-                    SetFont(date);
+                    SetFont((MiracleDatePicker)Element);
                 }
             }
 
@@ -69,7 +68,7 @@ namespace BraraTor.iOS.UI.Renderers
                 var uiFont = view.Font.ToUIFont();
 
                 if (uiFont == null)
-                    uiFont = UIFont.SystemFontOfSize((nfloat)(view.Font.FontSize > 0 ? view.Font.FontSize : 17));
+                    uiFont = UIFont.SystemFontOfSize((nfloat)(view.Font.FontSize > 0 ? view.Font.FontSize : UIFont.LabelFontSize));
 
                 if (view.Font.FontAttributes.HasFlag(FontAttributes.Bold))
                 {
@@ -105,7 +104,6 @@ namespace BraraTor.iOS.UI.Renderers
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             base.OnElementPropertyChanged(sender, e);
-            MiracleDatePicker view = (MiracleDatePicker)Element;
 
             if (e.PropertyName == VisualElement.WidthProperty.PropertyName)
             {

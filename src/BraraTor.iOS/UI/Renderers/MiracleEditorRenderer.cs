@@ -21,14 +21,13 @@ namespace BraraTor.iOS.UI.Renderers
 			MiracleEditor view = (MiracleEditor)Element;
 
 			if (e.NewElement != null) {
-				MiracleEditor editor = (view as MiracleEditor);
-				if (editor != null) {
-					SetFont (editor);
-					SetTextColor (editor);
-					SetTextAlignment (editor);
-					SetPlaceholder (editor);
-					SetPlaceholderTextColor (editor);
-					SetBackgroundColor (editor);
+				if (view != null) {
+					SetFont (view);
+					SetTextColor (view);
+					SetTextAlignment (view);
+					SetPlaceholder (view);
+					SetPlaceholderTextColor (view);
+					SetBackgroundColor (view);
 					SetOpacity ();
 				}
 
@@ -96,7 +95,7 @@ namespace BraraTor.iOS.UI.Renderers
 			var sizeConstraint = new System.Drawing.SizeF ((float) width, float.MaxValue);
 			var options = NSStringDrawingOptions.UsesFontLeading | NSStringDrawingOptions.UsesLineFragmentOrigin;
 			var attributes = new UIStringAttributes { Font = font };
-			var size = nsString.GetBoundingRect ((CoreGraphics.CGSize) sizeConstraint, options, attributes, null).Size;
+			var size = nsString.GetBoundingRect (sizeConstraint, options, attributes, null).Size;
 			return size.Height + 30;
 		}
 

@@ -131,8 +131,8 @@ namespace BraraTor.iOS.UI.Renderers
                 var width = (float)(maxResizeFactor * sourceSize.Width);
                 var height = (float)(maxResizeFactor * sourceSize.Height);
                 
-                UIGraphics.BeginImageContext((CGSize)new SizeF(width, height));
-                sourceImage.Draw((CGRect)new RectangleF(0, 0, width, height));
+                UIGraphics.BeginImageContext(new SizeF(width, height));
+                sourceImage.Draw(new RectangleF(0, 0, width, height));
                 resultImage = UIGraphics.GetImageFromCurrentImageContext();
                 UIGraphics.EndImageContext();
                 if (Control != null)

@@ -59,17 +59,15 @@ namespace BraraTor.iOS.UI.Renderers
 
                 if (view.FontAttributes.HasFlag(FontAttributes.Bold))
                 {
-                    UIFont tempFont = UIFont.FromName(uiFont.FamilyName.Replace(" ", "") + "-Bold", uiFont.PointSize);
-                    uiFont = tempFont;
+                    uiFont = UIFont.FromName(uiFont.FamilyName.Replace(" ", "") + "-Bold", uiFont.PointSize);
                 }
                 else if (view.FontAttributes.HasFlag(FontAttributes.Italic))
                 {
-                    UIFont tempFont = UIFont.FromName(uiFont.FamilyName.Replace(" ", "") + "-Italic", uiFont.PointSize);
-                    uiFont = tempFont;
+                    uiFont = UIFont.FromName(uiFont.FamilyName.Replace(" ", "") + "-Italic", uiFont.PointSize);
                 }
 
                 if (uiFont == null)
-                    uiFont = UIFont.SystemFontOfSize(view.Font.FontSize > 0 ? (float)view.Font.FontSize : 17);
+                    uiFont = UIFont.SystemFontOfSize(view.Font.FontSize > 0 ? (float)view.Font.FontSize : UIFont.LabelFontSize);
 
                 Control.Font = uiFont;
 

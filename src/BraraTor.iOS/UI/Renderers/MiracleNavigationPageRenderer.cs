@@ -107,7 +107,7 @@ namespace BraraTor.iOS.UI.Renderers
             }
 
             Color barTextColor = (Element as MiracleNavigationPage).BarTextColor;
-            Color activeColor = (Element as MiracleNavigationPage).BarTextColor != Color.Default ? (Element as MiracleNavigationPage).BarTextColor : accentTextColor;
+            Color activeColor = barTextColor != Color.Default ? barTextColor : accentTextColor;
 
             NavigationBar.TitleTextAttributes = new UIStringAttributes()
             {

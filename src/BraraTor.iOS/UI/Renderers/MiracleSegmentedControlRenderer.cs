@@ -59,8 +59,7 @@ namespace BraraTor.iOS.UI.Renderers
                 float calculatedWidth = 0;
                 foreach (var i in items)
                 {
-                    float fltWidth;
-                    float.TryParse(i.Display.StringSize(Element.Font.ToUIFont()).Width.ToString(), out fltWidth);
+                    float fltWidth = (float)i.Display.StringSize(Element.Font.ToUIFont()).Width;
                     calculatedWidth += fltWidth + 10;
                 }
                 size.Request = new Xamarin.Forms.Size(calculatedWidth, Element.MinimumHeightRequest > 0 ? Element.MinimumHeightRequest : 40);
@@ -90,8 +89,6 @@ namespace BraraTor.iOS.UI.Renderers
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             base.OnElementPropertyChanged(sender, e);
-
-            var miracleControl = Element;
 
 			if (e.PropertyName == MiracleSegmentedControl.TextColorProperty.PropertyName)
 				SetColor();
@@ -173,14 +170,13 @@ namespace BraraTor.iOS.UI.Renderers
 
         void SetWidth()
 		{
-			var control = Element as MiracleSegmentedControl;
+			var control = Element;
 			if (control != null && control.Width <= 0)
 			{
 				float calculatedWidth = 0;
 				foreach (var i in items)
 				{
-					float fltWidth;
-					float.TryParse(i.Display.StringSize(Element.Font.ToUIFont()).Width.ToString(), out fltWidth);
+					float fltWidth = (float)i.Display.StringSize(Element.Font.ToUIFont()).Width;
                     float iWidthAdj = fltWidth + 10;
                     calculatedWidth = iWidthAdj > calculatedWidth ? iWidthAdj : calculatedWidth;
 				}
@@ -197,7 +193,7 @@ namespace BraraTor.iOS.UI.Renderers
         {
             if (Control != null && Element != null)
             {
-                MiracleSegmentedControl view = Element as MiracleSegmentedControl;
+                MiracleSegmentedControl view = Element;
 
                 if (view.Width > 0 && (view.HeightRequest > 0 || view.Height > 0))
                 {
@@ -231,7 +227,7 @@ namespace BraraTor.iOS.UI.Renderers
 		{
 			if (Element != null)
 			{
-				MiracleSegmentedControl view = Element as MiracleSegmentedControl;
+				MiracleSegmentedControl view = Element;
 				var parentWidth = view.Width > 0 ? view.Width : view.WidthRequest;
 				if (parentWidth > 0 && view.HeightRequest <= 0)
 				{
@@ -265,7 +261,7 @@ namespace BraraTor.iOS.UI.Renderers
 		{
 			if (Control != null && Element != null)
 			{
-				MiracleSegmentedControl view = (MiracleSegmentedControl)Element;
+				MiracleSegmentedControl view = Element;
 
 				foreach (var button in buttons)
 				{
@@ -275,17 +271,15 @@ namespace BraraTor.iOS.UI.Renderers
 
                         if (view.Font.FontAttributes.HasFlag(FontAttributes.Bold))
                         {
-                            UIFont boldFont = UIFont.FromName(font.FamilyName.Replace(" ", "") + "-Bold", font.PointSize);
-                            font = boldFont;
+                            font = UIFont.FromName(font.FamilyName.Replace(" ", "") + "-Bold", font.PointSize);
                         }
                         else if (view.Font.FontAttributes.HasFlag(FontAttributes.Italic))
                         {
-                            UIFont italicFont = UIFont.FromName(font.FamilyName.Replace(" ", "") + "-Italic", font.PointSize);
-                            font = italicFont;
+                            font = UIFont.FromName(font.FamilyName.Replace(" ", "") + "-Italic", font.PointSize);
 						}
 
                         if (font == null)
-                            font = UIFont.SystemFontOfSize(view.Font.FontSize > 0 ? (float)view.Font.FontSize : 17);
+                            font = UIFont.SystemFontOfSize(view.Font.FontSize > 0 ? (float)view.Font.FontSize : UIFont.LabelFontSize);
                         button.Font = font;
                     }
 				}
@@ -296,7 +290,7 @@ namespace BraraTor.iOS.UI.Renderers
         {
             if (Control != null && Element != null)
             {
-                MiracleSegmentedControl view = (MiracleSegmentedControl)Element;
+                MiracleSegmentedControl view = Element;
 
                 foreach (var button in buttons)
                 {
@@ -318,7 +312,7 @@ namespace BraraTor.iOS.UI.Renderers
         {
             if (Control != null && Element != null)
             {
-                MiracleSegmentedControl view = (MiracleSegmentedControl)Element;
+                MiracleSegmentedControl view = Element;
                 if (view.SelectedColors.Count > 0 && view.SelectedTextColors.Count > 0)
                 {
 

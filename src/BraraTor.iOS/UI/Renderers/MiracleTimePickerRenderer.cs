@@ -64,7 +64,6 @@ namespace BraraTor.iOS.UI.Renderers
             base.OnElementPropertyChanged(sender, e);
             if (Control != null && Element != null)
             {
-                MiracleTimePicker miracleView = (MiracleTimePicker)Element;
                 if (e.PropertyName == TimePicker.TimeProperty.PropertyName)
                 {
                     ((MiracleTimePicker)Element).Time = Element.Time;
@@ -97,11 +96,11 @@ namespace BraraTor.iOS.UI.Renderers
 
         void ResizeHeight()
         {
-            if (((TimePicker)Element).HeightRequest >= 0)
+            if (Element.HeightRequest >= 0)
                 return;
-            var desiredHeight = Math.Max(((TimePicker)Element).Bounds.Height, new UITextField { Font = Control.Font }.IntrinsicContentSize.Height);
-            Control.Frame = new CoreGraphics.CGRect(0, 0, (float)((TimePicker)Element).Width, (float)desiredHeight);
-            ((TimePicker)Element).HeightRequest = desiredHeight + 10;
+            var desiredHeight = Math.Max(Element.Bounds.Height, new UITextField { Font = Control.Font }.IntrinsicContentSize.Height);
+            Control.Frame = new CoreGraphics.CGRect(0, 0, (float)Element.Width, (float)desiredHeight);
+            Element.HeightRequest = desiredHeight + 10;
         }
 
         private void SetFont(MiracleTimePicker view)
@@ -111,7 +110,7 @@ namespace BraraTor.iOS.UI.Renderers
 				UIFont font = view.Font.ToUIFont();
 
 				if (font == null)
-					font = UIFont.SystemFontOfSize(view.Font.FontSize > 0 ? (float)view.Font.FontSize : 17);
+					font = UIFont.SystemFontOfSize(view.Font.FontSize > 0 ? (float)view.Font.FontSize : UIFont.LabelFontSize);
 
 				if (view.Font.FontAttributes.HasFlag(FontAttributes.Bold))
 				{

@@ -30,8 +30,6 @@ namespace BraraTor.iOS.UI.Renderers
 
             if (e.NewElement != null)
             {
-                var source = Element.Source;
-
                 if (UIDevice.CurrentDevice.CheckSystemVersion(8, 0))
                 {
                     browser = new iOS.UI.Renderers.Support.WebView.WebBrowserForIOS8(

@@ -200,15 +200,11 @@ namespace BraraTor.iOS.UI.Renderers
             UIImage resultImage;
             try
             {
-                float padHeight = (float)(this.View.Frame.Height - borderInsets * 2);
-                float padPrompt = padHeight - BUTTON_HEIGHT;
-
                 var sourceSize = sourceImage.Size;
                 var maxResizeFactor = Math.Min(maxWidth / sourceSize.Width, maxHeight / sourceSize.Height);
                 if (maxResizeFactor > 1)
                 {
-                    resultImage = sourceImage;
-                    return resultImage;
+                    return sourceImage;
                 }
                 var width = maxResizeFactor * sourceSize.Width;
                 var height = maxResizeFactor * sourceSize.Height;

@@ -44,7 +44,7 @@ namespace BraraTor.iOS.UI.Support
 
         public static UIImage GetAspectFillScaledImage(UIImage image, float newWidth, float newHeight, BraraTor.UI.Enums.Alignment _align)
         {
-            UIImage image2 = null;
+            UIImage scaledImage = null;
 
             float oldHeight = (float)image.Size.Height;
             float oldWidth = (float)image.Size.Width;
@@ -73,7 +73,7 @@ namespace BraraTor.iOS.UI.Support
             {
                 if (context == null)
                 {
-                    image2 = image;
+                    scaledImage = image;
                 }
                 else
                 {
@@ -82,16 +82,16 @@ namespace BraraTor.iOS.UI.Support
                     context.ScaleCTM(1.0f, -1.0f);
                     System.Drawing.RectangleF rectangle = newWidthSet ? new System.Drawing.RectangleF(dyFactor, 0, newWidth, newHeight) : new System.Drawing.RectangleF(0, -dyFactor, newWidth, newHeight);
                     context.DrawImage(rectangle, image.CGImage);
-                    image2 = UIGraphics.GetImageFromCurrentImageContext();
+                    scaledImage = UIGraphics.GetImageFromCurrentImageContext();
                 }
                 UIGraphics.EndImageContext();
             }
-            return image2;
+            return scaledImage;
         }
 
         public static UIImage GetAspectFitScaledImage(UIImage image, float newWidth, float newHeight, BraraTor.UI.Enums.Alignment _align, Color barColor = default(Color))
         {
-            UIImage image2 = null;
+            UIImage scaledImage = null;
 
             float oldHeight = (float)image.Size.Height;
             float oldWidth = (float)image.Size.Width;
@@ -124,10 +124,10 @@ namespace BraraTor.iOS.UI.Support
                 System.Drawing.RectangleF rectangle = newWidthSet ? new System.Drawing.RectangleF(dyFactor, 0, newWidth, newHeight) : new System.Drawing.RectangleF(0, -dyFactor, newWidth, newHeight);
                 if (barColor != Xamarin.Forms.Color.Default && barColor != default(Color)) { context.SetFillColor(barColor.ToCGColor()); context.FillRect(new CGRect(0, newHeight - newSize.Height, newSize.Width, newSize.Height)); }
                 context.DrawImage(rectangle, image.CGImage);
-                image2 = UIGraphics.GetImageFromCurrentImageContext();
+                scaledImage = UIGraphics.GetImageFromCurrentImageContext();
                 UIGraphics.EndImageContext();
             }
-            return image2;
+            return scaledImage;
         }
 
         public static string GetImagePath(ImageSource imageSource)
