@@ -69,7 +69,7 @@ namespace BraraTor.iOS.UI.Renderers
                     ((MiracleTimePicker)Element).Time = Element.Time;
                 }
 
-                if (e.PropertyName == MiracleDatePicker.HeightProperty.PropertyName)
+                if (e.PropertyName == VisualElement.HeightProperty.PropertyName)
                 {
                     ResizeHeight();
                 }
@@ -79,7 +79,7 @@ namespace BraraTor.iOS.UI.Renderers
                 if (e.PropertyName == MiracleTimePicker.CustomTimeProperty.PropertyName)
                     SetTimeValue();
 
-                if (e.PropertyName == MiracleDatePicker.IsEnabledProperty.PropertyName)
+                if (e.PropertyName == VisualElement.IsEnabledProperty.PropertyName)
                 {
                     SetOpacity();
                 }
