@@ -186,7 +186,7 @@ namespace BraraTor.iOS.UI.Renderers
             );
 
             var width = boundingRect.Size.Width;
-            return (double)width + 22;
+            return width + 22;
         }
     }
 }

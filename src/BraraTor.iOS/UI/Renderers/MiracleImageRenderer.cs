@@ -45,13 +45,13 @@ namespace BraraTor.iOS.UI.Renderers
                     string filePath = ((BraraTor.UI.Controls.MiracleImage)Element).FilePath;
                     var fileSystem = Resolver.Resolve<IFileSystem>();
                     filePath = fileSystem.GetFilePath(filePath, false, true);
-                    UIImage img = UIImage.FromFile(filePath);
-                    if (img == null)
+                    UIImage image = UIImage.FromFile(filePath);
+                    if (image == null)
                     {
                         isImgDirty = true;
                     }
-                    if (img != null) img.Dispose();
-                    img = null;
+                    if (image != null) image.Dispose();
+                    image = null;
                 } catch (Exception )
                 {
                     isImgDirty = true;

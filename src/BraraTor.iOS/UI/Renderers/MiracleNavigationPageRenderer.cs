@@ -63,7 +63,7 @@ namespace BraraTor.iOS.UI.Renderers
                 CoreGraphics.CGRect rect = progressView.Frame;
                 CoreGraphics.CGSize size = rect.Size;
 
-                size.Width = view.Frame.Size.Width * (nfloat)progress;
+                size.Width = view.Frame.Size.Width * progress;
 
                 rect.Size = size;
                 progressView.Frame = rect;
@@ -143,9 +143,9 @@ namespace BraraTor.iOS.UI.Renderers
             if (last is MiracleContentPage)
             {
 
-                var page = last as MiracleContentPage;
+                var contentPage = last as MiracleContentPage;
 
-                ret = !page.OnClosing(pop);
+                ret = !contentPage.OnClosing(pop);
 
             }
 

@@ -254,7 +254,7 @@ namespace BraraTor.iOS.UI.Renderers
             var boundingRect = nsString.GetBoundingRect(constraintSize, option, attributes, null);
             var size = boundingRect.Size;
 
-            return (double)size.Height + 10;
+            return size.Height + 10;
         }
 
         private void SetFont()

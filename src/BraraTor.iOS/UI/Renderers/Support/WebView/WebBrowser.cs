@@ -42,7 +42,7 @@ namespace BraraTor.iOS.UI.Renderers.Support.WebView
 
 			topBar = new UIButton (new CGRect (0, 0, View.Frame.Width, this.topbarHeight));
 			topBar.ImageEdgeInsets = new UIEdgeInsets (0, -30, 0, 0);
-			topBar.ImageView.Frame = new CGRect (0f, 0f, (float)topbarHeight,(float) topbarHeight);
+			topBar.ImageView.Frame = new CGRect (0f, 0f, topbarHeight, topbarHeight);
 
 			topBar.AddGestureRecognizer (new UITapGestureRecognizer (() => {
 				if(element.Source != null) {
